@@ -144,7 +144,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
                 FiltersConditionSpecifications = "OR",
                 FiltersConditionAttributes = "OR",
                 FiltersConditionBetweenBlocks = "OR",
-                prepareSpecificationAttributes = false,
+                PrepareSpecificationAttributes = false,
                 AllowSelectFiltersInOneBlock = true,
                 UseFullTextSearch = false,
                 FullTextMode = Domain.FulltextSearchMode.ExactMatch,

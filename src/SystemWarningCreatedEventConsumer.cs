@@ -3,7 +3,6 @@ using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Services.Common;
 using Nop.Services.Events;
-using Nop.Services.Html;
 using Nop.Services.Localization;
 using Nop.Web.Areas.Admin.Models.Common;
 

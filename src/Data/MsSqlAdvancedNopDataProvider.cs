@@ -129,7 +129,7 @@ public class MsSqlAdvancedNopDataProvider : MsSqlNopDataProvider
         var commands = GetCommandsFromScript(sql);
         using var dataContext = CreateDataConnection();
         foreach (var command in commands)
-            await DataConnectionExtensions.ExecuteAsync(dataContext, command);
+            await DataContextExtensions.ExecuteAsync(dataContext, command);
     }
 
     /// <summary>

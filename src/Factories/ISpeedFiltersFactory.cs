@@ -1,11 +1,9 @@
 using MelveVo.Plugin.Misc.SpeedFilters.Models;
 using Nop.Core.Domain.Catalog;
-using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Vendors;
 using Nop.Web.Models.Catalog;
 using Nop.Web.Models.Common;
-using Nop.Web.Models.Vendors;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;

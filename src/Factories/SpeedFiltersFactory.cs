@@ -19,12 +19,10 @@ using Nop.Core.Infrastructure;
 using Nop.Services.Catalog;
 using Nop.Services.Customers;
 using Nop.Services.Directory;
-using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Media;
 using Nop.Services.Security;
 using Nop.Services.Tax;
-using Nop.Web.Extensions;
 using Nop.Web.Factories;
 using Nop.Web.Framework.Models.Extensions;
 using Nop.Web.Framework.Mvc.Routing;
@@ -424,7 +422,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             var cacheKey = _staticCacheManager.PrepareKeyForDefaultCache(NopModelCacheDefaults.ProductOverviewPicturesModelKey, product, pictureSize, true,
                 _catalogSettings.DisplayAllPicturesOnCatalogPages, await _workContext.GetWorkingLanguageAsync(), _webHelper.IsCurrentConnectionSecured(), await _storeContext.GetCurrentStoreAsync());
             var cachedPictures = await _staticCacheManager.GetAsync(cacheKey, async () =>
-                (await _pictureService.GetPicturesByProductIdAsync(product.Id, _catalogSettings.DisplayAllPicturesOnCatalogPages ? 0 : 1))
+                await (await _pictureService.GetPicturesByProductIdAsync(product.Id, _catalogSettings.DisplayAllPicturesOnCatalogPages ? 0 : 1))
                 .DefaultIfEmpty()
                 .SelectAwait(async picture =>
                 {
@@ -841,7 +839,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
               
 
                 //specs
-                if (_sFSettings.prepareSpecificationAttributes)
+                if (_sFSettings.PrepareSpecificationAttributes)
                 {
                     model.ProductSpecificationModel = await _productModelFactory.PrepareProductSpecificationModelAsync(product);
 
@@ -1020,7 +1018,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 ? model.searchModel.IncludeSubCategories
                 : _catalogSettings.ShowProductsFromSubcategories;
 
-            var (products, filterableSubProducts, filterableProductsSEOSlug, filterableSpecificationAttributeOptionIds, filterableProductAttributeOptionIds, filterableManufacturerIds, filterableVendorIds, result)= await _speedFiltersService.GetFilteredProductsAsync(
+            var (products, filterableSubProducts, filterableProductsSEOSlug, filterableSpecificationAttributeOptionIds, filterableProductAttributeOptionIds, filterableManufacturerIds, filterableSubCategoryIds, (filterableVendorIds, result))= await _speedFiltersService.GetFilteredProductsAsync(
                model.categoryId, model.manufacturerIds, model.subCategoriesIds, model.vendorIds, specIds, (await _storeContext.GetCurrentStoreAsync()).Id,
                (await _workContext.GetWorkingLanguageAsync()).Id, customerRolesIds, showProductsFromSubcategories,
                pageIndex, pageSize, featuredProducts, model.searchModel.QueryStringForSeacrh, 

@@ -190,5 +190,16 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Logger
                 return true;
             return false;
         }
+
+        /// <summary>
+        /// Refreshes the check and returns its result
+        /// </summary>
+        public async Task<LicenseStatus> GetLicenseStatusAsync()
+        {
+            await RefreshRegisterAsync();
+            if (IsExpired)
+                return LicenseStatus.Expired;
+            return IsRegisted ? LicenseStatus.Registered : LicenseStatus.NotRegistered;
+        }
     }
 }

@@ -22,14 +22,14 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
 		/// <param name="orderBy">Order by</param>
 		/// <returns>Product collection</returns>
 		Task<(
-			IPagedList<Product> products,
-			IList<Product> filterableProducts,
-			IList<ProductSEOModel> sefilterableProducts,
+			IPagedList<Product> Products,
+			IList<Product> subCategoryProduct,
+			IList<ProductSEOModel> ProductSEOModels,
 			IList<int> filterableSpecificationAttributeOptionIds,
 			IList<int> filterableProductAttributeOptionIds,
 			IList<int> filterableManufacturerIds,
-			IList<int> filterableVendorIds,
-			(IList<int>, bool) filterablecatids
+			IList<int> filterableSubCategoryIds,
+			(IList<int> filterableVendorIds, bool PriceRangeFilterForVendors)
 			)> GetFilteredProductsAsync(
 			int categoryId = 0,
 			IList<int> manufacturerIds = null,
@@ -45,6 +45,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
 			bool? featuredProducts = null,
 			string keywords = null,
 			bool searchDescriptions = false,
+			bool? searchProductTags = null,
 			decimal? priceMin = null,
 			decimal? priceMax = null,
 			IList<FilterElement> filteredSpecs = null,
