@@ -106,8 +106,8 @@ public class SpeedFiltersViewComponent : NopViewComponent
         var routeData = RouteData;
         try
         {
-            controller = (string)routeData.Values[@"控制器"];
-            action = (string)routeData.Values[@"操作"];
+            controller = (string)routeData.Values[@"controller"];
+            action = (string)routeData.Values[@"action"];
         }
         catch
         {
@@ -118,7 +118,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
         {
             return Content("");
         }
-        if ((controller == @"目录" && (action == @"类别" || action == @"制造商" || action == @"vendor" || action == @"搜索")) || (controller == @"按规格筛选" && action == @"按规格筛选"))
+        if ((controller == @"Catalog" && (action == @"Category" || action == @"Manufacturer" || action == @"Vendor" || action == @"Search")) || (controller == @"SpeedFilters" && action == @"CustomSpecFilter"))
         {
 
         }
@@ -153,7 +153,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
         int vendorId = 0;
         SearchModel searchModel = new SearchModel();
         List<int> specIds = new List<int>();
-        if (controller == @"目录" && action == @"类别")
+        if (controller == @"Catalog" && action == @"Category")
         {
             if (!_speedFiltersSettings.EnableFiltersForCategory)
             {
@@ -161,7 +161,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
             }
             try
             {
-                categoryId = (int)routeData.Values[@"类别ID"];
+                categoryId = (int)routeData.Values[@"categoryId"];
             }
             catch
             {
@@ -179,7 +179,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
                 }
             }
         }
-        if (controller == @"目录" && action == @"制造商")
+        if (controller == @"Catalog" && action == @"Manufacturer")
         {
             if (!_speedFiltersSettings.EnableFiltersForManufacturer)
             {
@@ -187,7 +187,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
             }
             try
             {
-                manufacturerId = (int)routeData.Values[@"制造商ID"];
+                manufacturerId = (int)routeData.Values[@"manufacturerId"];
             }
             catch
             {
@@ -205,7 +205,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
                 }
             }
         }
-        if (controller == @"目录" && action == @"vendor")
+        if (controller == @"Catalog" && action == @"Vendor")
         {
             if (!_speedFiltersSettings.EnableFiltersForVendor)
             {
@@ -231,7 +231,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
                 }
             }
         }
-        if (controller == @"目录" && action == @"搜索")
+        if (controller == @"Catalog" && action == @"Search")
         {
             if (!_speedFiltersSettings.EnableFiltersForSearchPage)
             {
@@ -260,7 +260,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
                 searchModel.RawUrl = searchModel.RawUrl.Substring(index + 1);
             }
         }
-        if (controller == @"按规格筛选" && action == @"按规格筛选")
+        if (controller == @"SpeedFilters" && action == @"CustomSpecFilter")
         {
             int id;
             try

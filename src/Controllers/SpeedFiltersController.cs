@@ -212,7 +212,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
         /// </summary>
         public IActionResult SearchPage()
         {
-            return RedirectToAction("Search", "CatalogSearch");
+            return RedirectToAction("Search", "Catalog");
         }
         #endregion
 
@@ -231,7 +231,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
             List<int> specIds = [];
             switch (filterModel.EntityName)
             {
-                case "Category":
+                case "category":
                     category = await _categoryService.GetCategoryByIdAsync(filterModel.EntityId);
                     if (category == null || category.Deleted)
                     {
@@ -240,7 +240,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
                         return Json(new { success = false, message = error });
                     }
                     break;
-                case "Manufacturer":
+                case "manufacturer":
                     manufacturer = await _manufacturerService.GetManufacturerByIdAsync(filterModel.EntityId);
                     if (manufacturer == null || manufacturer.Deleted)
                     {
@@ -249,7 +249,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
                         return Json(new { success = false, message = error });
                     }
                     break;
-                case "Vendor":
+                case "vendor":
                     vendor = await _vendorService.GetVendorByIdAsync(filterModel.EntityId);
                     if (vendor == null || vendor.Deleted)
                     {
@@ -259,7 +259,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
                     }
                     break;
 
-                case "Filter":
+                case "specificationAttribute":
                     foreach (var id in (filterModel.EntityIds ?? "")
                         .Split(",", StringSplitOptions.RemoveEmptyEntries))
                     {

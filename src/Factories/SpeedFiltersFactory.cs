@@ -206,7 +206,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
         }
 
         /// <summary>
-        /// Gets the value that follows the start pattern, up to the next "/" character
+        /// Gets the value that follows the start pattern "/(", up to the ")" that closes it
         /// </summary>
         /// <param name="from"></param>
         /// <param name="start"></param>
@@ -224,7 +224,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             {
                 result = from.Substring(startIndex + startPattern.Length);
 
-                var endIndex = result.IndexOf("/");
+                var endIndex = result.IndexOf(")");
                 if (endIndex != -1)
                 {
                     result = result.Substring(0, endIndex);

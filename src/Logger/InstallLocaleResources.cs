@@ -22,6 +22,13 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Logger
             ["MelveVo.SpeedFilters.Products.Fail"] = "The products could not be loaded.",
             ["Speedfilters.NotAuthorized"] = "You are not allowed to see these products.",
             [SpeedFiltersDefaults.ResourceString] = "All",
+            ["MelveVo.SpeedFilters.PriceRange"] = "Price",
+            ["MelveVo.SpeedFilters.PriceRange.From"] = "From",
+            ["MelveVo.SpeedFilters.PriceRange.To"] = "To",
+            ["MelveVo.SpeedFilters.Manufacturers"] = "Manufacturers",
+            ["MelveVo.SpeedFilters.Vendors"] = "Vendors",
+            ["MelveVo.SpeedFilters.Products.NoResult"] = "No products match the selected filters.",
+            ["MelveVo.SpeedFilters.Products.LoadMore"] = "Load more",
         };
 
         public static async Task InstallAsync()

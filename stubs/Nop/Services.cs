@@ -58,7 +58,8 @@ namespace Nop.Services.Configuration
         Task ClearCacheAsync();
     }
 
-    /// <summary>Stores each property of a settings class as a row "class.property" per store</summary>
+    /// <summary>Stores each property of a settings class as a row "class.property" per store. It reads and writes
+    /// synchronously, so that callers that wait on it while the host builds a service do not block each other.</summary>
     public class SettingService : ISettingService
     {
         private static string Key(Type type, string property) => (type.Name + "." + property).ToLowerInvariant();
@@ -82,47 +83,49 @@ namespace Nop.Services.Configuration
             ? string.Join(",", list.Cast<object>())
             : Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
 
-        private static async Task<Setting> FindAsync(string key, int storeId, bool loadShared)
+        private static Setting Find(string key, int storeId, bool loadShared)
         {
             using var db = Db.Open();
-            var settings = await db.GetTable<Setting>().Where(s => s.Name == key && (s.StoreId == storeId || (loadShared && s.StoreId == 0))).ToListAsync();
+            var settings = db.GetTable<Setting>().Where(s => s.Name == key && (s.StoreId == storeId || (loadShared && s.StoreId == 0))).ToList();
             return settings.OrderByDescending(s => s.StoreId).FirstOrDefault();
         }
 
-        private static async Task SetAsync(string key, object value, int storeId)
+        private static void Set(string key, object value, int storeId)
         {
             using var db = Db.Open();
             var text = ToText(value);
-            if (await db.GetTable<Setting>().Where(s => s.Name == key && s.StoreId == storeId).Set(s => s.Value, text).UpdateAsync() == 0)
-                await db.InsertAsync(new Setting { Name = key, Value = text, StoreId = storeId });
+            if (db.GetTable<Setting>().Where(s => s.Name == key && s.StoreId == storeId).Set(s => s.Value, text).Update() == 0)
+                db.Insert(new Setting { Name = key, Value = text, StoreId = storeId });
         }
 
         public async Task<T> LoadSettingAsync<T>(int storeId = 0) where T : ISettings, new() => (T)await LoadSettingAsync(typeof(T), storeId);
 
-        public async Task<ISettings> LoadSettingAsync(Type type, int storeId = 0)
+        public Task<ISettings> LoadSettingAsync(Type type, int storeId = 0)
         {
             var settings = (ISettings)Activator.CreateInstance(type);
             using var db = Db.Open();
             var prefix = type.Name.ToLowerInvariant() + ".";
-            var rows = await db.GetTable<Setting>().Where(s => s.Name.StartsWith(prefix) && (s.StoreId == storeId || s.StoreId == 0)).ToListAsync();
+            var rows = db.GetTable<Setting>().Where(s => s.Name.StartsWith(prefix) && (s.StoreId == storeId || s.StoreId == 0)).ToList();
             foreach (var property in type.GetProperties().Where(p => p.CanRead && p.CanWrite))
             {
                 var row = rows.Where(s => s.Name == Key(type, property.Name)).OrderByDescending(s => s.StoreId).FirstOrDefault();
                 if (row != null)
                     property.SetValue(settings, FromString(row.Value, property.PropertyType));
             }
-            return settings;
+            return Task.FromResult(settings);
         }
 
-        public async Task SaveSettingAsync<T>(T settings, int storeId = 0) where T : ISettings, new()
+        public Task SaveSettingAsync<T>(T settings, int storeId = 0) where T : ISettings, new()
         {
             foreach (var property in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite))
-                await SetAsync(Key(typeof(T), property.Name), property.GetValue(settings), storeId);
+                Set(Key(typeof(T), property.Name), property.GetValue(settings), storeId);
+            return Task.CompletedTask;
         }
 
-        public async Task SaveSettingAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0, bool clearCache = true) where T : ISettings, new()
+        public Task SaveSettingAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0, bool clearCache = true) where T : ISettings, new()
         {
-            await SetAsync(Key(typeof(T), Property(keySelector)), keySelector.Compile()(settings), storeId);
+            Set(Key(typeof(T), Property(keySelector)), keySelector.Compile()(settings), storeId);
+            return Task.CompletedTask;
         }
 
         public async Task SaveSettingOverridablePerStoreAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, bool overrideForStore, int storeId = 0, bool clearCache = true) where T : ISettings, new()
@@ -134,27 +137,28 @@ namespace Nop.Services.Configuration
             }
             using var db = Db.Open();
             var key = Key(typeof(T), Property(keySelector));
-            await db.GetTable<Setting>().Where(s => s.Name == key && s.StoreId == storeId).DeleteAsync();
+            db.GetTable<Setting>().Where(s => s.Name == key && s.StoreId == storeId).Delete();
         }
 
-        public async Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings, new()
+        public Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings, new()
         {
-            return await FindAsync(Key(typeof(T), Property(keySelector)), storeId, false) != null;
+            return Task.FromResult(Find(Key(typeof(T), Property(keySelector)), storeId, false) != null);
         }
 
-        public async Task DeleteSettingAsync<T>() where T : ISettings, new()
+        public Task DeleteSettingAsync<T>() where T : ISettings, new()
         {
             var keys = typeof(T).GetProperties().Select(p => Key(typeof(T), p.Name)).ToList();
             using var db = Db.Open();
-            await db.GetTable<Setting>().Where(s => keys.Contains(s.Name)).DeleteAsync();
+            db.GetTable<Setting>().Where(s => keys.Contains(s.Name)).Delete();
+            return Task.CompletedTask;
         }
 
-        public async Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false)
+        public Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false)
         {
             if (string.IsNullOrEmpty(key))
-                return defaultValue;
-            var setting = await FindAsync(key.Trim().ToLowerInvariant(), storeId, loadSharedValueIfNotFound);
-            return setting == null ? defaultValue : (T)FromString(setting.Value, typeof(T));
+                return Task.FromResult(defaultValue);
+            var setting = Find(key.Trim().ToLowerInvariant(), storeId, loadSharedValueIfNotFound);
+            return Task.FromResult(setting == null ? defaultValue : (T)FromString(setting.Value, typeof(T)));
         }
 
         /// <summary>Settings are read from the database each time: there is no cache to clear</summary>
@@ -453,12 +457,13 @@ namespace Nop.Services.Stores
         Task<IList<Store>> GetAllStoresAsync();
     }
 
+    /// <summary>Reads synchronously, like the setting service</summary>
     public class StoreService : IStoreService
     {
-        public async Task<IList<Store>> GetAllStoresAsync()
+        public Task<IList<Store>> GetAllStoresAsync()
         {
             using var db = Db.Open();
-            return await db.GetTable<Store>().OrderBy(s => s.Id).ToListAsync();
+            return Task.FromResult<IList<Store>>(db.GetTable<Store>().OrderBy(s => s.Id).ToList());
         }
     }
 }

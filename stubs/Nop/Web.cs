@@ -134,6 +134,12 @@ namespace Nop.Web.Framework.UI.Paging
 
 namespace Nop.Web.Framework.Mvc.Routing
 {
+    public interface IRouteProvider
+    {
+        void RegisterRoutes(Microsoft.AspNetCore.Routing.IEndpointRouteBuilder endpointRouteBuilder);
+        int Priority { get; }
+    }
+
     public interface INopUrlHelper
     {
         string RouteUrl(string routeName, object values = null);

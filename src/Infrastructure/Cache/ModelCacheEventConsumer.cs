@@ -16,7 +16,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Infrastructure.Cache
     /// </summary>
     public class ModelCacheEventConsumer
     {
-        public const string SpeedFilters_Pattern_PrefixCacheKey = "MelveVo.SpeedFilters.";
+        public static string SpeedFilters_Pattern_PrefixCacheKey => "MelveVo.plugin." + PluginLog.SystemName + ".";
 
         public static CacheKey THEMES_PATH_CacheKey => new CacheKey("MelveVo.plugin." + PluginLog.SystemName + ".ThemesPath.{0}.{1}");
 
