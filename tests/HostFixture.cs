@@ -7,22 +7,30 @@ using Xunit;
 
 namespace SpeedFilters.Tests;
 
-/// <summary>The host program on a fresh test database: schema, sample catalog and the plug-in installed on start</summary>
+/// <summary>The host program on a fresh test database of this process: schema, sample catalog and the plug-in installed on start</summary>
 public class HostFixture : WebApplicationFactory<Program>
 {
-    public const string Database = "speedfilters_test";
+    public static readonly string Database = $"speedfilters_test_{Environment.ProcessId}";
 
     public HostFixture()
     {
-        var connectionString = $"Server=localhost;Database={Database};User ID=speedfilters;Password=speedfilters;Allow User Variables=true";
-        using (var connection = new MySqlConnection(new MySqlConnectionStringBuilder(connectionString) { Database = "" }.ConnectionString))
-        {
-            connection.Open();
-            using var command = new MySqlCommand($"DROP DATABASE IF EXISTS {Database}; CREATE DATABASE {Database} CHARACTER SET utf8mb4", connection);
-            command.ExecuteNonQuery();
-        }
+        var connectionString = $"Server=localhost;Database={Database};User ID=speedfilters;Password=speedfilters";
+        Execute($"DROP DATABASE IF EXISTS {Database}; CREATE DATABASE {Database} CHARACTER SET utf8mb4");
         Environment.SetEnvironmentVariable("ConnectionStrings__Store", connectionString);
         _ = Server;
+    }
+
+    private static void Execute(string sql)
+    {
+        using var connection = new MySqlConnection("Server=localhost;User ID=speedfilters;Password=speedfilters");
+        connection.Open();
+        new MySqlCommand(sql, connection).ExecuteNonQuery();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        Execute($"DROP DATABASE IF EXISTS {Database}");
     }
 
     public HttpClient Browser() => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });

@@ -14,7 +14,7 @@ namespace Nop.Web.Controllers
 {
     public class HomeController : Controller
     {
-        public IActionResult Index() => Redirect("/computers");
+        public IActionResult Index() => Redirect("/desktops");
     }
 
     /// <summary>Category, manufacturer, vendor and search pages: the entity's name and its first page of products</summary>

@@ -210,11 +210,11 @@ public static class HostServices
     {
         app.MapDynamicControllerRoute<SlugRouteTransformer>("{SeName}");
         app.MapControllerRoute("Search", "search", new { controller = "Catalog", action = "Search" });
+        app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
+        app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         foreach (var provider in plugins.Types.Where(t => typeof(IRouteProvider).IsAssignableFrom(t))
                      .Select(t => (IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
             provider.RegisterRoutes(app);
-        app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
-        app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
     }
 }
 
