@@ -1,8 +1,11 @@
 using LinqToDB.Data;
+using MelveVo.Plugin.Misc.SpeedFilters;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using MySqlConnector;
+using Nop.Core.Configuration;
 using Nop.Data.DataProviders;
+using Nop.Services.Configuration;
 using Xunit;
 
 namespace SpeedFilters.Tests;
@@ -36,6 +39,21 @@ public class HostFixture : WebApplicationFactory<Program>
     public HttpClient Browser() => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
     public DataConnection Db() => new MsSqlNopDataProvider().CreateDataConnection();
+
+    /// <summary>Saves changed plug-in settings for the duration of an action, then restores them</summary>
+    public Task WithSettingsAsync(Action<SpeedFiltersSettings> change, Func<Task> action) => WithSettingsAsync<SpeedFiltersSettings>(change, action);
+
+    public Task WithSettingsAsync<T>(Action<T> change, Func<Task> action) where T : ISettings, new() => InScopeAsync(async sp =>
+    {
+        var settingService = sp.GetRequiredService<ISettingService>();
+        var original = await settingService.LoadSettingAsync<T>();
+        var changed = await settingService.LoadSettingAsync<T>();
+        change(changed);
+        await settingService.SaveSettingAsync(changed);
+        try { await action(); }
+        finally { await settingService.SaveSettingAsync(original); }
+        return 0;
+    });
 
     /// <summary>Runs the action in a request-less scope of the host's services</summary>
     public async Task<T> InScopeAsync<T>(Func<IServiceProvider, Task<T>> action)

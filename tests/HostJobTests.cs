@@ -28,22 +28,6 @@ public class HostJobTests(HostFixture host)
 
     private string ActiveWidgets() => host.Db().Execute<string>("SELECT Value FROM Setting WHERE Name = 'widgetsettings.activewidgetsystemnames'") ?? "";
 
-    /// <summary>Saves one plug-in setting for the duration of an action, then restores it</summary>
-    private async Task WithSettingAsync(Action<SpeedFiltersSettings> change, Func<Task> action)
-    {
-        await host.InScopeAsync(async sp =>
-        {
-            var settingService = sp.GetRequiredService<ISettingService>();
-            var original = await settingService.LoadSettingAsync<SpeedFiltersSettings>();
-            var changed = await settingService.LoadSettingAsync<SpeedFiltersSettings>();
-            change(changed);
-            await settingService.SaveSettingAsync(changed);
-            try { await action(); }
-            finally { await settingService.SaveSettingAsync(original); }
-            return 0;
-        });
-    }
-
     private async Task<bool> WidgetShownAsync(string url) => (await host.Browser().GetStringAsync(url)).Contains("id=\"speed-filters\"");
 
     [Fact]
@@ -160,12 +144,12 @@ public class HostJobTests(HostFixture host)
     [Fact]
     public async Task WidgetHonoursSkipListsPageSwitchesAndSearchTermLength()
     {
-        await WithSettingAsync(s => s.SkipFiltersforCategories = "5, 2", async () =>
+        await host.WithSettingsAsync(s => s.SkipFiltersforCategories = "5, 2", async () =>
         {
             Assert.False(await WidgetShownAsync("/desktops"));
             Assert.True(await WidgetShownAsync("/notebooks"));
         });
-        await WithSettingAsync(s => s.EnableFiltersForManufacturer = false, async () =>
+        await host.WithSettingsAsync(s => s.EnableFiltersForManufacturer = false, async () =>
         {
             Assert.False(await WidgetShownAsync("/hp"));
             Assert.True(await WidgetShownAsync("/north-wholesale"));

@@ -67,6 +67,11 @@ namespace Nop.Services.Configuration
         private static string Property<T, TPropType>(Expression<Func<T, TPropType>> keySelector) =>
             ((MemberExpression)keySelector.Body).Member.Name;
 
+        /// <summary>Properties that are kept as text: those with a converter from text, and lists of them</summary>
+        private static bool Storable(System.Reflection.PropertyInfo property) => property.CanRead && property.CanWrite &&
+            (property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition() == typeof(List<>)
+                || System.ComponentModel.TypeDescriptor.GetConverter(property.PropertyType).CanConvertFrom(typeof(string)));
+
         private static object FromString(string value, Type type)
         {
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
@@ -106,7 +111,7 @@ namespace Nop.Services.Configuration
             using var db = Db.Open();
             var prefix = type.Name.ToLowerInvariant() + ".";
             var rows = db.GetTable<Setting>().Where(s => s.Name.StartsWith(prefix) && (s.StoreId == storeId || s.StoreId == 0)).ToList();
-            foreach (var property in type.GetProperties().Where(p => p.CanRead && p.CanWrite))
+            foreach (var property in type.GetProperties().Where(Storable))
             {
                 var row = rows.Where(s => s.Name == Key(type, property.Name)).OrderByDescending(s => s.StoreId).FirstOrDefault();
                 if (row != null)
@@ -117,7 +122,7 @@ namespace Nop.Services.Configuration
 
         public Task SaveSettingAsync<T>(T settings, int storeId = 0) where T : ISettings, new()
         {
-            foreach (var property in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite))
+            foreach (var property in typeof(T).GetProperties().Where(Storable))
                 Set(Key(typeof(T), property.Name), property.GetValue(settings), storeId);
             return Task.CompletedTask;
         }
