@@ -2,12 +2,11 @@
 using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using FluentValidation;
+using FluentValidation.AspNetCore;
 using LinqToDB;
 using LinqToDB.Async;
 using LinqToDB.Data;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.Routing;
 using Nop.Core;
 using Nop.Core.Caching;
@@ -202,8 +201,8 @@ public static class HostServices
         services.AddControllersWithViews(options =>
         {
             options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
-            options.Filters.Add<FluentValidationFilter>();
         }).AddApplicationPart(plugins.Assembly);
+        services.AddFluentValidationAutoValidation();
     }
 
     public static void MapRoutes(WebApplication app, PluginManager plugins)
@@ -215,24 +214,6 @@ public static class HostServices
         foreach (var provider in plugins.Types.Where(t => typeof(IRouteProvider).IsAssignableFrom(t))
                      .Select(t => (IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
             provider.RegisterRoutes(app);
-    }
-}
-
-/// <summary>Applies the FluentValidation validators that are registered for a bound model to ModelState</summary>
-public class FluentValidationFilter : IAsyncActionFilter
-{
-    public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
-    {
-        foreach (var argument in context.ActionArguments.Values.Where(a => a != null))
-        {
-            var validatorType = typeof(IValidator<>).MakeGenericType(argument.GetType());
-            if (context.HttpContext.RequestServices.GetService(validatorType) is not IValidator validator)
-                continue;
-            var result = await validator.ValidateAsync(new ValidationContext<object>(argument));
-            foreach (var error in result.Errors)
-                context.ModelState.AddModelError(error.PropertyName, error.ErrorMessage);
-        }
-        await next();
     }
 }
 
