@@ -319,16 +319,20 @@ namespace Nop.Services.Catalog
         }
     }
 
-    /// <summary>Published products from the store database; a store with no tier prices, reviews or base prices</summary>
-    public class ProductService : IProductService, IProductReviewService, IPriceCalculationService
+    /// <summary>Published products from the store database that the current customer's roles may see; a store
+    /// with no tier prices, reviews or base prices</summary>
+    public class ProductService(IWorkContext workContext, Nop.Services.Customers.ICustomerService customerService)
+        : IProductService, IProductReviewService, IPriceCalculationService
     {
         public async Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
             IList<int> manufacturerIds = null, int storeId = 0, int vendorId = 0, int warehouseId = 0, ProductType? productType = null,
             bool visibleIndividuallyOnly = false, bool excludeFeaturedProducts = false, string keywords = null,
             IList<SpecificationAttributeOption> filteredSpecOptions = null, ProductSortingEnum orderBy = ProductSortingEnum.Position)
         {
+            var roleIds = await customerService.GetCustomerRoleIdsAsync(await workContext.GetCurrentCustomerAsync());
             using var db = Db.Open();
-            var query = db.GetTable<Product>().Where(p => p.Published && !p.Deleted && (!visibleIndividuallyOnly || p.VisibleIndividually));
+            var query = db.GetTable<Product>().Where(p => p.Published && !p.Deleted && (!visibleIndividuallyOnly || p.VisibleIndividually)
+                && (!p.SubjectToAcl || db.GetTable<Nop.Core.Domain.Security.AclRecord>().Any(a => a.EntityName == "Product" && a.EntityId == p.Id && roleIds.Contains(a.CustomerRoleId))));
             if (categoryIds?.Count > 0)
                 query = query.Where(p => db.GetTable<ProductCategory>().Any(pc => pc.ProductId == p.Id && categoryIds.Contains(pc.CategoryId) && (!excludeFeaturedProducts || !pc.IsFeaturedProduct)));
             if (manufacturerIds?.Count > 0)
