@@ -158,12 +158,12 @@ public static class HostServices
         services.AddScoped<ICategoryService>(sp => sp.GetRequiredService<CatalogService>());
         services.AddScoped<IManufacturerService>(sp => sp.GetRequiredService<CatalogService>());
         services.AddScoped<ISpecificationAttributeService>(sp => sp.GetRequiredService<CatalogService>());
+        services.AddScoped<IVendorService>(sp => sp.GetRequiredService<CatalogService>());
         services.AddScoped<ProductService>();
         services.AddScoped<IProductService>(sp => sp.GetRequiredService<ProductService>());
         services.AddScoped<IProductReviewService>(sp => sp.GetRequiredService<ProductService>());
         services.AddScoped<IPriceCalculationService>(sp => sp.GetRequiredService<ProductService>());
         services.AddScoped<IPriceFormatter, PriceFormatter>();
-        services.AddScoped<IVendorService, VendorService>();
         services.AddScoped<IUrlRecordService, UrlRecordService>();
         services.AddScoped<ICustomerService, CustomerService>();
         services.AddScoped<IStoreService, StoreService>();

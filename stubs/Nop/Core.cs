@@ -128,16 +128,9 @@ namespace Nop.Core.Configuration
 
 namespace Nop.Core.Caching
 {
-    public class CacheKey
+    public class CacheKey(string key)
     {
-        public CacheKey(string key, params string[] prefixes)
-        {
-            Key = key;
-            Prefixes = prefixes.ToList();
-        }
-
-        public string Key { get; protected set; }
-        public List<string> Prefixes { get; protected set; }
+        public string Key { get; } = key;
     }
 
     public interface IStaticCacheManager
@@ -167,7 +160,7 @@ namespace Nop.Core.Caching
             string.Format(CultureInfo.InvariantCulture, key, parameters.Select(KeyPart).ToArray());
 
         public CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters) =>
-            new(Format(cacheKey.Key, cacheKeyParameters), cacheKey.Prefixes.Select(p => Format(p, cacheKeyParameters)).ToArray());
+            new(Format(cacheKey.Key, cacheKeyParameters));
 
         public async Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire)
         {

@@ -296,7 +296,7 @@ namespace Nop.Services.Catalog
         Task<string> FormatBasePriceAsync(Product product, decimal? productPrice);
     }
 
-    public class CatalogService : ICategoryService, IManufacturerService, ISpecificationAttributeService
+    public class CatalogService : ICategoryService, IManufacturerService, ISpecificationAttributeService, Nop.Services.Vendors.IVendorService
     {
         private static async Task<T> ByIdAsync<T>(int id) where T : BaseEntity
         {
@@ -307,6 +307,8 @@ namespace Nop.Services.Catalog
         public Task<Category> GetCategoryByIdAsync(int categoryId) => ByIdAsync<Category>(categoryId);
 
         public Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => ByIdAsync<Manufacturer>(manufacturerId);
+
+        public Task<Vendor> GetVendorByIdAsync(int vendorId) => ByIdAsync<Vendor>(vendorId);
 
         public Task<SpecificationAttribute> GetSpecificationAttributeByIdAsync(int specificationAttributeId) => ByIdAsync<SpecificationAttribute>(specificationAttributeId);
 
@@ -391,22 +393,11 @@ namespace Nop.Services.Catalog
 
 namespace Nop.Services.Vendors
 {
-    using LinqToDB;
-    using LinqToDB.Async;
-
     public interface IVendorService
     {
         Task<Vendor> GetVendorByIdAsync(int vendorId);
     }
 
-    public class VendorService : IVendorService
-    {
-        public async Task<Vendor> GetVendorByIdAsync(int vendorId)
-        {
-            using var db = Db.Open();
-            return vendorId == 0 ? null : await db.GetTable<Vendor>().FirstOrDefaultAsync(v => v.Id == vendorId);
-        }
-    }
 }
 
 namespace Nop.Services.Seo
