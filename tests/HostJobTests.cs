@@ -139,6 +139,7 @@ public class HostJobTests(HostFixture host)
         Assert.Contains("data-entity-name=\"category\"", page);
         Assert.Contains("data-entity-id=\"2\"", page);
         Assert.Contains("Intel Core i7", page);
+        Assert.DoesNotContain("Apple MacBook Pro 15", await host.Browser().GetStringAsync("/notebooks"));
     }
 
     [Fact]

@@ -31,7 +31,10 @@ namespace Nop.Web.Controllers
             await catalogModelFactory.PrepareViewModesAsync(products, command);
             await catalogModelFactory.PreparePageSizeOptionsAsync(products, command, true, catalogSettings.SearchPagePageSizeOptions, catalogSettings.SearchPageProductsPerPage);
             var page = await productService.SearchProductsAsync(command.PageIndex, command.PageSize, categoryIds, manufacturerIds,
-                (await storeContext.GetCurrentStoreAsync()).Id, vendorId, visibleIndividuallyOnly: true, keywords: keywords, orderBy: (ProductSortingEnum)command.OrderBy);
+                (await storeContext.GetCurrentStoreAsync()).Id, vendorId, visibleIndividuallyOnly: true,
+                // featured products stay out of a category's or manufacturer's normal list, as in the plug-in's factory
+                excludeFeaturedProducts: (categoryIds != null || manufacturerIds != null) && !catalogSettings.IgnoreFeaturedProducts && !catalogSettings.IncludeFeaturedProductsInNormalLists,
+                keywords: keywords, orderBy: (ProductSortingEnum)command.OrderBy);
             products.Products = (await productModelFactory.PrepareProductOverviewModelsAsync(page)).ToList();
             products.LoadPagedList(page);
             return View("Catalog", model);
