@@ -82,6 +82,7 @@ public class FilteringJobTests(HostFixture host)
     {
         Assert.DoesNotContain("HP Pavilion Desktop", Products(await FilterAsync("category", 2, "price/(700-)")));
         Assert.Contains("HP Pavilion Desktop", Products(await FilterAsync("category", 2, "price/(-699)/manufacturers/(2)")));
+        Assert.Contains("HP Pavilion Desktop", Products(await FilterAsync("category", 2, "price/(abc-)")));
         await host.WithSettingsAsync<CatalogSettings>(s => s.ShowProductsFromSubcategories = true, async () =>
         {
             var cameras = Products(await FilterAsync("category", 4, "categories/(5)"));
@@ -153,11 +154,17 @@ public class FilteringJobTests(HostFixture host)
     {
         var browser = host.Browser();
         await browser.GetAsync("/Admin/SpeedFiltersSettings/ClearLogFile");
-        await host.WithSettingsAsync(s => s.showDebugInfo = true, () => FilterAsync("category", 2, "specifications/(1!2)"));
+        await host.WithSettingsAsync(s => s.showDebugInfo = true, async () =>
+        {
+            await FilterAsync("category", 2, "specifications/(1!2)");
+            await browser.GetAsync("/search?q=apple");
+        });
 
         var log = await browser.GetAsync("/Admin/SpeedFiltersSettings/GetLogFile");
         Assert.Equal("text/plain", log.Content.Headers.ContentType?.MediaType);
-        Assert.Contains("FilterString = specifications/(1!2)", await log.Content.ReadAsStringAsync());
+        var text = await log.Content.ReadAsStringAsync();
+        Assert.Contains("FilterString = specifications/(1!2)", text);
+        Assert.Contains("RawUrl - q=apple", text);
 
         Assert.Equal(HttpStatusCode.Redirect, (await browser.GetAsync("/Admin/SpeedFiltersSettings/ClearLogFile")).StatusCode);
         Assert.Empty(await (await browser.GetAsync("/Admin/SpeedFiltersSettings/GetLogFile")).Content.ReadAsStringAsync());

@@ -248,7 +248,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
                 return Content("");
             }
             searchModel.Enabled = true;
-            searchModel.RawUrl = (string)Request.Path;
+            searchModel.RawUrl = Request.Path + Request.QueryString;
             if (String.IsNullOrWhiteSpace(searchModel.RawUrl))
             {
                 searchModel.RawUrl = "";

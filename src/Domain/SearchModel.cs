@@ -1,4 +1,3 @@
-using System.Net;
 using Microsoft.AspNetCore.WebUtilities;
 
 namespace MelveVo.Plugin.Misc.SpeedFilters.Domain
@@ -31,7 +30,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Domain
 
             var model = new SearchModel
             {
-                QueryStringForSeacrh = WebUtility.UrlDecode(Value("q")).Trim(),
+                QueryStringForSeacrh = Value("q").Trim(),
                 AdvancedSearch = Flag("advs")
             };
             if (model.AdvancedSearch)

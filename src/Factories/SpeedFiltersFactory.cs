@@ -248,15 +248,15 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 var normalized = values.Trim().Split('-');
                 if (normalized.Length == 1)
                 {
-                    if (!string.IsNullOrEmpty(normalized[0]) && !string.IsNullOrEmpty(normalized[0].Trim()))
-                        minPrice = decimal.Parse(normalized[0].Trim(), new CultureInfo("en-US"));
+                    if (!string.IsNullOrEmpty(normalized[0]) && !string.IsNullOrEmpty(normalized[0].Trim()) && decimal.TryParse(normalized[0].Trim(), NumberStyles.Number, new CultureInfo("en-US"), out var min))
+                        minPrice = min;
                 }
                 if (normalized.Length == 2)
                 {
-                    if (!string.IsNullOrEmpty(normalized[0]) && !string.IsNullOrEmpty(normalized[0].Trim()))
-                        minPrice = decimal.Parse(normalized[0].Trim(), new CultureInfo("en-US"));
-                    if (!string.IsNullOrEmpty(normalized[1]) && !string.IsNullOrEmpty(normalized[1].Trim()))
-                        maxPrice = decimal.Parse(normalized[1].Trim(), new CultureInfo("en-US"));
+                    if (!string.IsNullOrEmpty(normalized[0]) && !string.IsNullOrEmpty(normalized[0].Trim()) && decimal.TryParse(normalized[0].Trim(), NumberStyles.Number, new CultureInfo("en-US"), out var min))
+                        minPrice = min;
+                    if (!string.IsNullOrEmpty(normalized[1]) && !string.IsNullOrEmpty(normalized[1].Trim()) && decimal.TryParse(normalized[1].Trim(), NumberStyles.Number, new CultureInfo("en-US"), out var max))
+                        maxPrice = max;
                 }
             }
 
@@ -690,7 +690,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                                                             customer, store, decimal.Zero, true, 1)).Item2;
 
                     var maxPossiblePriceWithDiscount = (await _priceCalculationService.GetFinalPriceAsync(associatedProduct,
-                    customer, store, decimal.Zero, true, int.MaxValue)).Item1;
+                    customer, store, decimal.Zero, true, int.MaxValue)).Item2;
 
                     var minPriceUsingAssociatedProduct = Math.Min(minPossiblePriceWithDiscount, maxPossiblePriceWithDiscount);
 
