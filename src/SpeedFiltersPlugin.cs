@@ -195,8 +195,8 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
             if (pluginSettings.Version < 302)
             {
                 pluginSettings.Version = 302;
-                await settingService.SaveSettingAsync(pluginSettings);
                 await objectContext.UpdateAsync(pluginSettings.Version);
+                await settingService.SaveSettingAsync(pluginSettings);
             }
 
 

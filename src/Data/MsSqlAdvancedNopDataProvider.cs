@@ -26,9 +26,9 @@ public class MsSqlAdvancedNopDataProvider : MsSqlNopDataProvider
 
         var commandInfo = new CommandInfo(dataContext, procedureName, parameters);
 
-        SetOutputDataParameters(dataContext, parameters);
-
         var argValue = commandInfo.QueryProcMultiple<T>();
+
+        SetOutputDataParameters(dataContext, parameters);
 
         return Task.FromResult<T>(argValue);
     }
