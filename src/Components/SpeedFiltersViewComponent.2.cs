@@ -311,7 +311,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Components
                 }
 
                 searchModel.Enabled = true;
-                searchModel.QueryStringForSeacrh = WebUtility.UrlDecode(strQueryForSeacrh);
+                searchModel.QueryStringForSeacrh = strQueryForSeacrh;
 
                 if (HttpContext.Request.Query.ContainsKey("advs"))//extended search = advs query string parameter
                 {
@@ -381,7 +381,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Components
                     }
                 }
 
-                searchModel.RawUrl = this.Request.Path;
+                searchModel.RawUrl = this.Request.Path + this.Request.QueryString;
                 if (string.IsNullOrWhiteSpace(searchModel.RawUrl)) searchModel.RawUrl = "";
                 if (searchModel.RawUrl.IndexOf('?') > 0)
                 {
@@ -441,6 +441,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Components
                 return Content("");
             }
 
+            await _setSkipFirstLoadingSettingAsync();
             model.SkipFirstLoadingForFilters = _skipFirstLoadingForFilters;
 
             //no filters in model -> nothing to show

@@ -211,19 +211,19 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             if (!string.IsNullOrEmpty(StrFilter))
             {
                 string[] range = StrFilter.Trim().Split('-');
-                if (range.Length == 1 && !string.IsNullOrEmpty(range[0]) && !string.IsNullOrEmpty(range[0].Trim()))
+                if (range.Length == 1 && !string.IsNullOrEmpty(range[0]) && !string.IsNullOrEmpty(range[0].Trim()) && decimal.TryParse(range[0].Trim(), System.Globalization.NumberStyles.Number, new System.Globalization.CultureInfo("EN-us"), out var price))
                 {
-                    from = decimal.Parse(range[0].Trim(), new System.Globalization.CultureInfo("EN-us"));
+                    from = price;
                 }
                 if (range.Length == 2)
                 {
-                    if (!string.IsNullOrEmpty(range[0]) && !string.IsNullOrEmpty(range[0].Trim()))
+                    if (!string.IsNullOrEmpty(range[0]) && !string.IsNullOrEmpty(range[0].Trim()) && decimal.TryParse(range[0].Trim(), System.Globalization.NumberStyles.Number, new System.Globalization.CultureInfo("EN-us"), out var priceFrom))
                     {
-                        from = decimal.Parse(range[0].Trim(), new System.Globalization.CultureInfo("EN-us"));
+                        from = priceFrom;
                     }
-                    if (!string.IsNullOrEmpty(range[1]) && !string.IsNullOrEmpty(range[1].Trim()))
+                    if (!string.IsNullOrEmpty(range[1]) && !string.IsNullOrEmpty(range[1].Trim()) && decimal.TryParse(range[1].Trim(), System.Globalization.NumberStyles.Number, new System.Globalization.CultureInfo("EN-us"), out var priceTo))
                     {
-                        to = decimal.Parse(range[1].Trim(), new System.Globalization.CultureInfo("EN-us"));
+                        to = priceTo;
                     }
                 }
 
@@ -374,19 +374,19 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 model.searchModel.IncludeSubCategories = GetFilterValue<bool>(queryString, "includesubcategories");
                 model.searchModel.SearchInDescriptions = GetFilterValue<bool>(queryString, "searchindescriptions");
 
-                var value = GetFilterValue<string>(filterString, "categoryid");
+                var value = GetFilterValue<string>(queryString, "categoryid");
                 if (!string.IsNullOrWhiteSpace(value) && int.TryParse(value, out var categoryId))
                 {
                     model.categoryId = categoryId;
                 }
 
-                value = GetFilterValue<string>(filterString, "manufacturerid");
+                value = GetFilterValue<string>(queryString, "manufacturerid");
                 if (!string.IsNullOrWhiteSpace(value) && int.TryParse(value, out var manufacturerId) && !model.manufacturerIds.Contains(manufacturerId))
                 {
                     model.manufacturerIds.Add(manufacturerId);
                 }
 
-                value = GetFilterValue<string>(filterString, "pricefrom");
+                value = GetFilterValue<string>(queryString, "pricefrom");
                 if (!string.IsNullOrWhiteSpace(value) && decimal.TryParse(value, out var priceFrom))
                 {
                     if (!model.priceRange.From.HasValue || model.priceRange.From.Value < priceFrom)
@@ -395,7 +395,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                     }
                 }
 
-                value = GetFilterValue<string>(filterString, "priceto");
+                value = GetFilterValue<string>(queryString, "priceto");
                 if (!string.IsNullOrWhiteSpace(value) && decimal.TryParse(value, out var priceTo))
                 {
                     if (!model.priceRange.To.HasValue || model.priceRange.To.Value > priceTo)
@@ -534,7 +534,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 model.vendorIds.Add(vendor.Id);
                 routeActionName = "SpeedFilterVendorAjax";
             }
-            else if (specIds.Any())
+            else if (specIds != null && specIds.Any())
             {
                 routeActionName = "SpeedFilterSpecAjax";
             }
@@ -1077,14 +1077,14 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
 
                     if (associatedProduct.HasTierPrices)
                     {
-                        var (tierPriceWithoutDiscount, _, _, _) = await _priceCalculationService.GetFinalPriceAsync(
+                        var (_, tierPriceWithDiscount, _, _) = await _priceCalculationService.GetFinalPriceAsync(
                             product: associatedProduct,
                             customer: customer,
                             store: store,
                             decimal.Zero,
                             true,
                             quantity: int.MaxValue);
-                        tmpMinPossiblePriceWithDiscount = Math.Min(tmpMinPossiblePriceWithDiscount, tierPriceWithoutDiscount);
+                        tmpMinPossiblePriceWithDiscount = Math.Min(tmpMinPossiblePriceWithDiscount, tierPriceWithDiscount);
                     }
 
 
