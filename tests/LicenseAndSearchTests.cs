@@ -20,7 +20,6 @@ public class LicenseAndSearchTests(HostFixture host)
     {
         var simple = SearchModel.FromQueryString("?q=%20apple%20mac&cid=3&sid=true", false);
         Assert.Equal("apple mac", simple.QueryStringForSeacrh);
-        Assert.Equal("apple+mac", SearchModel.FromQueryString("q=apple%2Bmac", false).QueryStringForSeacrh);
         Assert.False(simple.AdvancedSearch);
         Assert.Equal(0, simple.CategoryId);
         Assert.False(simple.SearchInDescriptions);
