@@ -16,7 +16,7 @@ using Result = (Nop.Core.IPagedList<Nop.Core.Domain.Catalog.Product> Products,
 
 namespace SpeedFilters.Tests;
 
-/// <summary>The rules the filtering jobs rest on, through the plug-in's service as the host wires it (ids: stubs/sql/sample_data.sql)</summary>
+/// <summary>The rules that filtering rests on, through the plug-in's service as the host wires it (ids: stubs/sql/sample_data.sql)</summary>
 [Collection("host")]
 public class ProcedureRuleTests(HostFixture host)
 {

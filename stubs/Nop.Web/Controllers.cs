@@ -1,4 +1,4 @@
-// Stand-in for the host's store and admin pages that the plug-in's jobs appear on.
+// Stand-in for the host's store and admin pages that the plug-in appears on.
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;

@@ -1,6 +1,6 @@
 // Stand-in for the host store program: builds the host's services, finds and wires the plug-in the way the
 // host does (by type in its assembly and its descriptor plugin.json), installs or updates it, and serves the
-// store and admin pages that the plug-in's jobs appear on. It does the host's part and no more.
+// store and admin pages that the plug-in appears on. It does the host's part and no more.
 using Nop.Core.Infrastructure;
 using Nop.Data;
 using Nop.Web;

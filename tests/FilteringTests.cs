@@ -8,7 +8,7 @@ namespace SpeedFilters.Tests;
 
 /// <summary>AJAX filtering, pager links, the products-by-specification page, the settings page and the log</summary>
 [Collection("host")]
-public class FilteringJobTests(HostFixture host)
+public class FilteringTests(HostFixture host)
 {
     private async Task<JsonElement> FilterAsync(string entityName, int entityId, string filterString, string entityIds = "", string queryString = "")
     {

@@ -16,7 +16,7 @@ namespace SpeedFilters.Tests;
 
 /// <summary>The plug-in's lifecycle, menu, warnings, cache and widget as the host program runs them</summary>
 [Collection("host")]
-public class HostJobTests(HostFixture host)
+public class PluginHostTests(HostFixture host)
 {
     private int Count(string sql) => host.Db().Execute<int>(sql);
 
