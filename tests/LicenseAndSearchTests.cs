@@ -19,7 +19,7 @@ public class LicenseAndSearchTests(HostFixture host)
     public void SearchQueryStringReadsAdvancedKeysOnlyWhenAdvanced()
     {
         var simple = SearchModel.FromQueryString("?q=%20apple%20mac&cid=3&sid=true", false);
-        Assert.Equal("apple mac", simple.QueryStringForSeacrh);
+        Assert.Equal("apple mac", simple.QueryStringForSearch);
         Assert.False(simple.AdvancedSearch);
         Assert.Equal(0, simple.CategoryId);
         Assert.False(simple.SearchInDescriptions);
@@ -28,6 +28,6 @@ public class LicenseAndSearchTests(HostFixture host)
         Assert.True(advanced.AdvancedSearch);
         Assert.Equal((3, true, 2, 0, true), (advanced.CategoryId, advanced.IncludeSubCategories, advanced.ManufacturerId, advanced.VendorId, advanced.SearchInDescriptions));
         Assert.Equal(5, SearchModel.FromQueryString("q=x&advs=true&vid=5", true).VendorId);
-        Assert.Equal("", SearchModel.FromQueryString(null, true).QueryStringForSeacrh);
+        Assert.Equal("", SearchModel.FromQueryString(null, true).QueryStringForSearch);
     }
 }

@@ -300,18 +300,18 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Components
                     return Content("");
                 }
 
-                var strQueryForSeacrh = HttpContext.Request.Query["q"].ToString() ?? "";
-                strQueryForSeacrh = strQueryForSeacrh.Trim();
+                var strQueryForSearch = HttpContext.Request.Query["q"].ToString() ?? "";
+                strQueryForSearch = strQueryForSearch.Trim();
 
                 var searchTermMinLenght = _catalogSettings.ProductSearchTermMinimumLength;
 
-                if (strQueryForSeacrh.Length < searchTermMinLenght)
+                if (strQueryForSearch.Length < searchTermMinLenght)
                 {
                     return Content("");
                 }
 
                 searchModel.Enabled = true;
-                searchModel.QueryStringForSeacrh = strQueryForSeacrh;
+                searchModel.QueryStringForSearch = strQueryForSearch;
 
                 if (HttpContext.Request.Query.ContainsKey("advs"))//extended search = advs query string parameter
                 {

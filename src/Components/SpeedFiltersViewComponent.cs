@@ -243,7 +243,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
                 return Content("");
             }
             searchModel = SearchModel.FromQueryString(HttpContext.Request.QueryString.Value, _vendorSettings.AllowSearchByVendor);
-            if (searchModel.QueryStringForSeacrh.Length < _catalogSettings.ProductSearchTermMinimumLength)
+            if (searchModel.QueryStringForSearch.Length < _catalogSettings.ProductSearchTermMinimumLength)
             {
                 return Content("");
             }

@@ -8,7 +8,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Domain
     public class SearchModel
     {
         public bool Enabled { get; set; }
-        public string QueryStringForSeacrh { get; set; } = "";
+        public string QueryStringForSearch { get; set; } = "";
         public bool AdvancedSearch { get; set; }
         public int CategoryId { get; set; }
         public bool IncludeSubCategories { get; set; }
@@ -30,7 +30,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Domain
 
             var model = new SearchModel
             {
-                QueryStringForSeacrh = Value("q").Trim(),
+                QueryStringForSearch = Value("q").Trim(),
                 AdvancedSearch = Flag("advs")
             };
             if (model.AdvancedSearch)

@@ -164,7 +164,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             if (model.searchModel.Enabled)
             {
                 sb.AppendLine("model.searchModel");
-                sb.AppendLine($"model.searchModel.QueryString: {model.searchModel.QueryStringForSeacrh}");
+                sb.AppendLine($"model.searchModel.QueryString: {model.searchModel.QueryStringForSearch}");
                 sb.AppendLine($"model.searchModel.AdvancedSearch: {model.searchModel.AdvancedSearch}");
                 if (model.searchModel.AdvancedSearch)
                 {
@@ -359,11 +359,11 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             var searchTerms = GetFilterValue<string>(queryString, "query");
             if (string.IsNullOrWhiteSpace(searchTerms))
             {
-                model.searchModel.QueryStringForSeacrh = "";
+                model.searchModel.QueryStringForSearch = "";
             }
             else
             {
-                model.searchModel.QueryStringForSeacrh = WebUtility.UrlDecode(searchTerms.Trim());
+                model.searchModel.QueryStringForSearch = WebUtility.UrlDecode(searchTerms.Trim());
                 model.searchModel.Enabled = true;
             }
 
@@ -540,7 +540,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             }
             else
             {
-                if (model.searchModel.QueryStringForSeacrh.Length < _catalogSettings.ProductSearchTermMinimumLength)
+                if (model.searchModel.QueryStringForSearch.Length < _catalogSettings.ProductSearchTermMinimumLength)
                 {
                     model.hasError = true;
                     model.ErrorMessage = string.Format(await _localizationService.GetResourceAsync("FNSSELECTEDFILTER.Search.SearchTermMinimumLengthIsNCharacters"),
@@ -643,7 +643,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 pageIndex: pageIndex,
                 pageSize: pageSize,
                 featuredProducts: !_catalogSettings.IncludeFeaturedProductsInNormalLists ? false : null,
-                searchQueryString: model.searchModel.QueryStringForSeacrh,
+                searchQueryString: model.searchModel.QueryStringForSearch,
                 searchInDescriptions: model.searchModel.SearchInDescriptions,
                 priceMin: minPriceConverted,
                 priceMax: maxPriceConverted,

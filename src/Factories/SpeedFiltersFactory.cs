@@ -190,7 +190,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             if (model.searchModel.Enabled)
             {
                 sb.AppendLine($"SEARCH:");
-                sb.AppendLine($"q: {model.searchModel.QueryStringForSeacrh}");
+                sb.AppendLine($"q: {model.searchModel.QueryStringForSearch}");
                 sb.AppendLine($"advancedSearch: {model.searchModel.AdvancedSearch}");
                 if (model.searchModel.AdvancedSearch)
                 {
@@ -378,7 +378,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
 
             model.searchModel = SearchModel.FromQueryString(filterModel.QueryString, _vendorSettings.AllowSearchByVendor);
 
-            model.searchModel.Enabled = (!string.IsNullOrWhiteSpace(model.searchModel.QueryStringForSeacrh)) || model.searchModel.AdvancedSearch;
+            model.searchModel.Enabled = (!string.IsNullOrWhiteSpace(model.searchModel.QueryStringForSearch)) || model.searchModel.AdvancedSearch;
 
             if (model.searchModel.AdvancedSearch)
             {
@@ -934,7 +934,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                         }
                         else
                         {
-                            if (model.searchModel.QueryStringForSeacrh.Length < _catalogSettings.ProductSearchTermMinimumLength)
+                            if (model.searchModel.QueryStringForSearch.Length < _catalogSettings.ProductSearchTermMinimumLength)
                             {
                                 model.hasError = true;
                                 model.ErrorMessage = string.Format(await _localizationService.GetResourceAsync("Search.SearchTermMinimumLengthIsNCharacters"), _catalogSettings.ProductSearchTermMinimumLength);
@@ -1021,7 +1021,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             var (products, filterableSubProducts, filterableProductsSEOSlug, filterableSpecificationAttributeOptionIds, filterableProductAttributeOptionIds, filterableManufacturerIds, filterableSubCategoryIds, (filterableVendorIds, result))= await _speedFiltersService.GetFilteredProductsAsync(
                model.categoryId, model.manufacturerIds, model.subCategoriesIds, model.vendorIds, specIds, (await _storeContext.GetCurrentStoreAsync()).Id,
                (await _workContext.GetWorkingLanguageAsync()).Id, customerRolesIds, showProductsFromSubcategories,
-               pageIndex, pageSize, featuredProducts, model.searchModel.QueryStringForSeacrh, 
+               pageIndex, pageSize, featuredProducts, model.searchModel.QueryStringForSearch, 
                model.searchModel.SearchInDescriptions, model.searchModel.SearchInProductTags, minPriceConverted, maxPriceConverted,
                model.specFilterIds, model.attrFilterIds, (ProductSortingEnum)model.OrderBy);
 

@@ -634,7 +634,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
             else if (searchModel.Enabled)
             {
                 cacheKey = staticCacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.SpeedFilters_Search_CacheKey,
-                    $"{searchModel.QueryStringForSeacrh}_{searchModel.CategoryId}_{searchModel.IncludeSubCategories}_{searchModel.ManufacturerId}_{searchModel.VendorId}_{searchModel.SearchInDescriptions}_{searchModel.SearchInProductTags}"
+                    $"{searchModel.QueryStringForSearch}_{searchModel.CategoryId}_{searchModel.IncludeSubCategories}_{searchModel.ManufacturerId}_{searchModel.VendorId}_{searchModel.SearchInDescriptions}_{searchModel.SearchInProductTags}"
                     , storeId
                     , languageId
                     , commaSeparatedAllowedCustomerRoleIds);
@@ -665,7 +665,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
                 var EnableSubCategoriesFilter = SqlParameterHelper.GetBooleanParameter("EnableSubCategoriesFilter", speedFiltersSettings.EnableSubCategoriesFilter);
                 var EnableFilterForEachLevelSubCategory = SqlParameterHelper.GetBooleanParameter("EnableFilterForEachLevelSubCategory", speedFiltersSettings.EnableFilterForEachLevelSubCategory);
                 var EnableVendorsFilter = SqlParameterHelper.GetBooleanParameter("EnableVendorsFilter", speedFiltersSettings.EnableVendorsFilter);
-                var Keywords = SqlParameterHelper.GetStringParameter("Keywords", searchModel.QueryStringForSeacrh);
+                var Keywords = SqlParameterHelper.GetStringParameter("Keywords", searchModel.QueryStringForSearch);
                 var SearchDescriptions = SqlParameterHelper.GetBooleanParameter("SearchDescriptions", searchModel.SearchInDescriptions);
                 var SearchProductTags = SqlParameterHelper.GetBooleanParameter("SearchProductTags", searchModel.SearchInProductTags);
                 var UseFullTextSearch = SqlParameterHelper.GetBooleanParameter("UseFullTextSearch", speedFiltersSettings.UseFullTextSearch);
@@ -886,7 +886,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
                 if (searchModel.Enabled)
                 {
                     sb.AppendLine($"SearchModel:");
-                    sb.AppendLine($"    QueryStringForSeacrh - {searchModel.QueryStringForSeacrh}");
+                    sb.AppendLine($"    QueryStringForSearch - {searchModel.QueryStringForSearch}");
                     sb.AppendLine($"    AdvancedSearch - {searchModel.AdvancedSearch}");
                     sb.AppendLine($"    CategoryId - {searchModel.CategoryId}");
                     sb.AppendLine($"    IncludeSubCategories - {searchModel.IncludeSubCategories}");
