@@ -1018,7 +1018,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 ? model.searchModel.IncludeSubCategories
                 : _catalogSettings.ShowProductsFromSubcategories;
 
-            var (products, filterableSubProducts, filterableProductsSEOSlug, filterableSpecificationAttributeOptionIds, filterableProductAttributeOptionIds, filterableManufacturerIds, filterableSubCategoryIds, (filterableVendorIds, result))= await _speedFiltersService.GetFilteredProductsAsync(
+            var (products, filterableSubProducts, filterableProductsSEOSlug, filterableSpecificationAttributeOptionIds, filterableProductAttributeOptionIds, filterableManufacturerIds, filterableSubCategoryIds, (filterableVendorIds, hasError))= await _speedFiltersService.GetFilteredProductsAsync(
                model.categoryId, model.manufacturerIds, model.subCategoriesIds, model.vendorIds, specIds, (await _storeContext.GetCurrentStoreAsync()).Id,
                (await _workContext.GetWorkingLanguageAsync()).Id, customerRolesIds, showProductsFromSubcategories,
                pageIndex, pageSize, featuredProducts, model.searchModel.QueryStringForSearch, 
@@ -1032,7 +1032,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 onestep = DateTime.Now;
             }
 
-            model.hasError = result;
+            model.hasError = hasError;
             if (model.hasError)
                 return model;
 

@@ -29,7 +29,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
 			IList<int> filterableProductAttributeOptionIds,
 			IList<int> filterableManufacturerIds,
 			IList<int> filterableSubCategoryIds,
-			(IList<int> filterableVendorIds, bool PriceRangeFilterForVendors)
+			(IList<int> filterableVendorIds, bool hasError)
 			)> GetFilteredProductsAsync(
 			int categoryId = 0,
 			IList<int> manufacturerIds = null,

@@ -315,7 +315,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
             IList<int>? filterableProductAttributeOptionIds,
             IList<int>? filterableManufacturerIds,
             IList<int> filterableSubCategoryIds,
-            (IList<int> filterableVendorIds, bool PriceRangeFilterForVendors))>
+            (IList<int> filterableVendorIds, bool hasError))>
             GetFilteredProductsAsync(
             int categoryId = 0,
             IList<int>? manufacturerIds = null,
@@ -359,7 +359,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
             List<int> filterableManufacturerIds = new List<int>();
             List<int> filterableSubCategoryIds = new List<int>();
             List<int> filterableVendorIds = new List<int>();
-            bool PriceRangeFilterForVendors = false;
+            bool hasError = false;
             IList<Product> loadedProducts = new List<Product>();
             List<MSSQLProductSpecificationAttribute> productSpecificationAttributes = new List<MSSQLProductSpecificationAttribute>();
 
@@ -555,7 +555,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
                 filterableManufacturerIds = new List<int>();
                 filterableSubCategoryIds = new List<int>();
                 filterableVendorIds = new List<int>();
-                PriceRangeFilterForVendors = true;
+                hasError = true;
             }
 
             products = new PagedList<Product>(loadedProducts, pageIndex, pageSize, resultProductsTotalCount);
@@ -581,7 +581,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
                 await WriteLog(sb.ToString());
             }
 
-            return (products, subCategoryProducts, productSEOModels, filterableSpecificationAttributeOptionIds, filterableProductAttributeOptionIds, filterableManufacturerIds, filterableSubCategoryIds, (filterableVendorIds, PriceRangeFilterForVendors));
+            return (products, subCategoryProducts, productSEOModels, filterableSpecificationAttributeOptionIds, filterableProductAttributeOptionIds, filterableManufacturerIds, filterableSubCategoryIds, (filterableVendorIds, hasError));
         }
 
         /// <summary>
