@@ -43,7 +43,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
         #endregion
 
         #region Protected
-        private async Task GetMessageAsStringAsync(string message)
+        private async Task LogMessageAsync(string message)
         {
             if (!_debugInfo)
                 return;
@@ -51,7 +51,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
             await _zendatraLogger.LogMessageAsync(message);
         }
 
-        private async Task GetJsonAsStringAsync(string controller, FilterRequestModel model)
+        private async Task LogRequestAsync(string controller, FilterRequestModel model)
         {
             if (!_debugInfo) 
                 return;
@@ -64,7 +64,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
             sb.AppendLine($"FilterString = {model.FilterString}");
             sb.AppendLine($"QueryString = {model.QueryString}");
             sb.AppendLine($"UrlParam = {model.UrlParam}");
-            await GetMessageAsStringAsync(sb.ToString());
+            await LogMessageAsync(sb.ToString());
 
         }
 
@@ -81,7 +81,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
                     var value = DateTime.Now - datetime;
                     sb.AppendLine();
                     sb.AppendLine($"Ошибка: {value}");
-                    await GetMessageAsStringAsync(sb.ToString());
+                    await LogMessageAsync(sb.ToString());
                 }
                 var error = model.ErrorMessage;
                 if (string.IsNullOrWhiteSpace(error))
@@ -136,7 +136,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
             {
                 var value = DateTime.Now - datetime;
                 sb.AppendLine($"Запрос отработан и вернул json на клиент общее время: {value}");
-                await GetMessageAsStringAsync(sb.ToString());
+                await LogMessageAsync(sb.ToString());
             }
 
             return Json(new
@@ -169,8 +169,8 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
                 return InvokeHttp404();
 
             //get search engine name
-            string seNameAsync = await _urlRecordService.GetSeNameAsync(category, null, true, true);
-            return RedirectToRoute("MelveVo.SpeedFilters.Category.SeoUrl", new { SeName = seNameAsync, pagenumber = page });
+            string seName = await _urlRecordService.GetSeNameAsync(category, null, true, true);
+            return RedirectToRoute("MelveVo.SpeedFilters.Category.SeoUrl", new { SeName = seName, pagenumber = page });
         }
 
         /// <summary>
@@ -186,8 +186,8 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
                 return InvokeHttp404();
 
             //get search engine name
-            string seNameAsync = await _urlRecordService.GetSeNameAsync(manufacturer, null, true, true);
-            return RedirectToRoute("MelveVo.SpeedFilters.Manufacturer.SeoUrl", new { SeName = seNameAsync, pagenumber = page });
+            string seName = await _urlRecordService.GetSeNameAsync(manufacturer, null, true, true);
+            return RedirectToRoute("MelveVo.SpeedFilters.Manufacturer.SeoUrl", new { SeName = seName, pagenumber = page });
         }
 
         /// <summary>
@@ -203,8 +203,8 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
                 return InvokeHttp404();
 
             //get search engine name
-            string seNameAsync = await _urlRecordService.GetSeNameAsync(vendor, null, true, true);
-            return RedirectToRoute("MelveVo.SpeedFilters.Vendor.SeoUrl", new { SeName = seNameAsync, pagenumber = page });
+            string seName = await _urlRecordService.GetSeNameAsync(vendor, null, true, true);
+            return RedirectToRoute("MelveVo.SpeedFilters.Vendor.SeoUrl", new { SeName = seName, pagenumber = page });
         }
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
         {
             var datetime = DateTime.Now;
             if (_debugInfo)
-                await GetJsonAsStringAsync(filterModel.EntityName, filterModel);
+                await LogRequestAsync(filterModel.EntityName, filterModel);
 
             // Try get entity based on the EntityName/EntityId
             Category? category = null;
@@ -283,7 +283,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Controllers
         public async Task<IActionResult> CustomSpecFilter(string specIds)
         {
             if (_debugInfo) 
-                await GetMessageAsStringAsync("Данные для кастомного фильтра " + specIds);
+                await LogMessageAsync("Данные для кастомного фильтра " + specIds);
             var model = await _speedFiltersFactory.PrepareCategoryModelAsync(specIds);
 
             var path = await ResolveViewPathHelper.GetThemesPathAsync("Speedfilters.CategorySpeedFilter");

@@ -72,12 +72,12 @@ public class SpeedFiltersSettingsController : BasePluginController
         _notificationService.SuccessNotification(msg, encode);
     }
 
-    private async Task PrepareButtonModel(SpeedFiltersSettingsModel model)
+    private async Task PrepareAvailableWidgetsAsync(SpeedFiltersSettingsModel model)
     {
         if (model == null)
             throw new ArgumentNullException(nameof(model));
-        IList<string> AvailableZone = await getWidgetZones();
-        foreach (string s in AvailableZone)
+        IList<string> widgetZones = await GetWidgetZonesAsync();
+        foreach (string s in widgetZones)
             model.AvailableWidgets.Add(new SelectListItem
             {
                 Text = s,
@@ -85,9 +85,9 @@ public class SpeedFiltersSettingsController : BasePluginController
             });
     }
 
-    private async Task<IList<string>> getWidgetZones()
+    private async Task<IList<string>> GetWidgetZonesAsync()
     {
-        IList<string> text = new List<string>();
+        IList<string> zones = new List<string>();
         string path = EngineContext.Current.Resolve<INopFileProvider>().MapPath($"{PluginLog.Folder}/zones.txt");
         try
         {
@@ -103,7 +103,7 @@ public class SpeedFiltersSettingsController : BasePluginController
                         }
                     case XmlNodeType.Text:
                         {
-                            text.Add(reader.Value);
+                            zones.Add(reader.Value);
 
                             break;
                         }
@@ -122,7 +122,7 @@ public class SpeedFiltersSettingsController : BasePluginController
                 await logService.ErrorAsync(ex.Message, ex);
             }
         }
-        return text;
+        return zones;
     }
 
     private string GetViewPath(string viewName)
@@ -233,7 +233,7 @@ public class SpeedFiltersSettingsController : BasePluginController
 
         model.ScrollAfterFiltration = speedFiltersSettings.ScrollAfterFiltration;
 
-        await PrepareButtonModel(model);
+        await PrepareAvailableWidgetsAsync(model);
 
         model.AvailableFiltersTypes.Add(new SelectListItem { Text = "AJAX", Value = "AJAX" });
         model.AvailableFiltersTypes.Add(new SelectListItem { Text = "jQuery", Value = "jQuery" });
