@@ -46,7 +46,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
             return Task.FromResult<IList<string>>(result);
         }
 
-        public System.Type GetWidgetViewComponent(string widgetZone)
+        public Type GetWidgetViewComponent(string widgetZone)
         {
             return typeof(Components.SpeedFiltersViewComponent);
         }
@@ -62,10 +62,10 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
                 return;
 
             var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
-            var companyNode = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "Catalog");
-            if (companyNode == null)
+            var catalogNode = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "Catalog");
+            if (catalogNode == null)
             {
-                companyNode = new SiteMapNode
+                catalogNode = new SiteMapNode
                 {
                     Title = await localizationService.GetResourceAsync("Menu.Catalog"),
                     ControllerName = "",
@@ -76,7 +76,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
                     IconClass = "fa-object-ungroup",
 
                 };
-                rootNode.ChildNodes.Add(companyNode);
+                rootNode.ChildNodes.Add(catalogNode);
             }
 
             var menuItem = new SiteMapNode
@@ -90,8 +90,8 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
                 SystemName = "SpeedFilters.Configuration",
                 IconClass = "fa-angle-double-right"
             };
-            companyNode.ChildNodes.Add(menuItem);
-            companyNode.ChildNodes = companyNode.ChildNodes.OrderBy(p => p.Title).ToList();
+            catalogNode.ChildNodes.Add(menuItem);
+            catalogNode.ChildNodes = catalogNode.ChildNodes.OrderBy(p => p.Title).ToList();
 
         }
 
@@ -160,7 +160,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
                 widgetSettings.ActiveWidgetSystemNames.Add(PluginDescriptor.SystemName);
                 await settingService.SaveSettingAsync(widgetSettings);
             }
-            await MelveVo.Plugin.Misc.SpeedFilters.Logger.InstallLocaleResources.InstallAsync();
+            await InstallLocaleResources.InstallAsync();
             await base.InstallAsync();
         }
 
@@ -170,7 +170,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
         /// <returns>A task that represents the asynchronous operation</returns>
         public override async Task UninstallAsync()
         {
-            await MelveVo.Plugin.Misc.SpeedFilters.Logger.InstallLocaleResources.UnInstallAsync("MelveVo.SpeedFilters");
+            await InstallLocaleResources.UnInstallAsync("MelveVo.SpeedFilters");
 
             var settingService = EngineContext.Current.Resolve<ISettingService>();
             await settingService.DeleteSettingAsync<SpeedFiltersSettings>();
@@ -189,13 +189,13 @@ namespace MelveVo.Plugin.Misc.SpeedFilters
         public override async Task UpdateAsync(string currentVersion, string targetVersion)
         {
             var settingService = EngineContext.Current.Resolve<ISettingService>();
-            var objectContext = EngineContext.Current.Resolve<Data.SpeedFiltersProvider>();
+            var speedFiltersProvider = EngineContext.Current.Resolve<Data.SpeedFiltersProvider>();
             var pluginSettings = EngineContext.Current.Resolve<SpeedFiltersSettings>();
 
             if (pluginSettings.Version < 302)
             {
                 pluginSettings.Version = 302;
-                await objectContext.UpdateAsync(pluginSettings.Version);
+                await speedFiltersProvider.UpdateAsync(pluginSettings.Version);
                 await settingService.SaveSettingAsync(pluginSettings);
             }
 
