@@ -262,19 +262,19 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             return idList;
         }
 
-        private async Task<IList<SelectedSpeedFilterModel.FilterElement>> getComplexFilterValue(string filerstring, string name)
+        private async Task<IList<SelectedSpeedFilterModel.FilterElement>> getComplexFilterValue(string filterString, string name)
         {
             IList<SelectedSpeedFilterModel.FilterElement> attributeFilterIds = new List<SelectedSpeedFilterModel.FilterElement>();
-            if (string.IsNullOrWhiteSpace(filerstring))
+            if (string.IsNullOrWhiteSpace(filterString))
             {
                 return attributeFilterIds;
             }
 
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine($"{name}: {filerstring}");
+            sb.AppendLine($"{name}: {filterString}");
 
-            filerstring = filerstring.ToLower().Trim();
-            var FilterIds = GetFilterValue<string>(filerstring, name.ToLower());
+            filterString = filterString.ToLower().Trim();
+            var FilterIds = GetFilterValue<string>(filterString, name.ToLower());
             sb.AppendLine($"FilterIds: {FilterIds}");
             if (!string.IsNullOrEmpty(FilterIds))
             {

@@ -73,7 +73,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
         private readonly VendorSettings _vendorSettings;
         private readonly MediaSettings _mediaSettings;
         private readonly OrderSettings _orderSettings;
-        private readonly SpeedFiltersSettings _sFSettings;
+        private readonly SpeedFiltersSettings _speedFiltersSettings;
 
         private readonly ZENDATRALogger logger;
         #endregion
@@ -131,9 +131,9 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             _vendorSettings = vendorSettings;
             _mediaSettings = mediaSettings;
             _orderSettings = orderSettings;
-            _sFSettings = speedFiltersSettings;
+            _speedFiltersSettings = speedFiltersSettings;
 
-            this.debugMode = _sFSettings.showDebugInfo;
+            this.debugMode = _speedFiltersSettings.showDebugInfo;
 
             this.logger = zendatraLogger;
         }
@@ -263,15 +263,15 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             return new PriceRange() { From = minPrice, To = maxPrice };
         }
 
-        private IList<int> GetValueFromStringBetweenCharacters(string fs, string psw)
+        private IList<int> GetValueFromStringBetweenCharacters(string filterString, string prefix)
         {
             IList<int> ids = new List<int>();
 
-            if (string.IsNullOrWhiteSpace(fs))
+            if (string.IsNullOrWhiteSpace(filterString))
                 return ids;
 
-            fs = fs.ToLower().Trim();
-            var values = GetValueFromStringBetweenCharacters<string>(fs, psw.ToLower());
+            filterString = filterString.ToLower().Trim();
+            var values = GetValueFromStringBetweenCharacters<string>(filterString, prefix.ToLower());
 
             if (!string.IsNullOrEmpty(values))
             {
@@ -291,39 +291,39 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             return ids;
         }
 
-        private async Task<IList<SelectedSpeedFilterModel.FilterElement>> PrepareFiltersIdsAsync(string filerstring, string name)
+        private async Task<IList<SelectedSpeedFilterModel.FilterElement>> PrepareFiltersIdsAsync(string filterString, string name)
         {
 
             var ids = new List<SelectedSpeedFilterModel.FilterElement>();
 
-            if (string.IsNullOrWhiteSpace(filerstring))
+            if (string.IsNullOrWhiteSpace(filterString))
                 return ids;
 
             var sb = new StringBuilder();
-            sb.AppendLine($"{name}: qs: {filerstring}");
-            filerstring = filerstring.ToLower().Trim();
-            var value = GetValueFromStringBetweenCharacters<string>(filerstring, name.ToLower());
+            sb.AppendLine($"{name}: qs: {filterString}");
+            filterString = filterString.ToLower().Trim();
+            var value = GetValueFromStringBetweenCharacters<string>(filterString, name.ToLower());
             sb.AppendLine($"values: {value}");
             if (!string.IsNullOrEmpty(value))
             {
                 foreach (var item in value.Trim().Split(new[] { "§" }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     sb.AppendLine($"value(cala seria atr): {item}");
-                    var szukaj = item.IndexOf('!');
-                    var v = 0;
-                    if (szukaj != -1 && int.TryParse(item.Substring(0, szukaj), out v))
+                    var separatorIndex = item.IndexOf('!');
+                    var blockId = 0;
+                    if (separatorIndex != -1 && int.TryParse(item.Substring(0, separatorIndex), out blockId))
                     {
-                        foreach (var id in item.Substring(szukaj + 1).Trim().Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries))
+                        foreach (var id in item.Substring(separatorIndex + 1).Trim().Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries))
                         {
                             if (string.IsNullOrWhiteSpace(id))
                                 continue;
 
-                            var value2 = 0;
-                            if (int.TryParse(id.Trim(), out value2))
+                            var optionId = 0;
+                            if (int.TryParse(id.Trim(), out optionId))
                             {
-                                if (value2 > 0)
-                                    ids.Add(new SelectedSpeedFilterModel.FilterElement { BlockId = v, Id = value2 });
-                                sb.AppendLine($"value(block id/oprion id): {v}/{value2}");
+                                if (optionId > 0)
+                                    ids.Add(new SelectedSpeedFilterModel.FilterElement { BlockId = blockId, Id = optionId });
+                                sb.AppendLine($"value(block id/oprion id): {blockId}/{optionId}");
                             }
                         }
                     }
@@ -639,8 +639,8 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
 
 
                 //PAngV baseprice (used in Germany)
-                var _productPrice = await _productService.GetBaseProductPriceAsync(product, finalPriceWithDiscount);
-                priceModel.BasePricePAngV = await _priceFormatter.FormatBasePriceAsync(product, _productPrice);
+                var basePrice = await _productService.GetBaseProductPriceAsync(product, finalPriceWithDiscount);
+                priceModel.BasePricePAngV = await _priceFormatter.FormatBasePriceAsync(product, basePrice);
             }
             else
             {
@@ -724,8 +724,8 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 priceModel.PriceValue = finalPriceWithDiscount;
 
                 //PAngV baseprice (used in Germany)
-                var _productPrice = await _productService.GetBaseProductPriceAsync(product, finalPriceWithDiscount);
-                priceModel.BasePricePAngV = await _priceFormatter.FormatBasePriceAsync(product, _productPrice);
+                var basePrice = await _productService.GetBaseProductPriceAsync(product, finalPriceWithDiscount);
+                priceModel.BasePricePAngV = await _priceFormatter.FormatBasePriceAsync(product, basePrice);
             }
             else
             {
@@ -839,7 +839,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
               
 
                 //specs
-                if (_sFSettings.PrepareSpecificationAttributes)
+                if (_speedFiltersSettings.PrepareSpecificationAttributes)
                 {
                     model.ProductSpecificationModel = await _productModelFactory.PrepareProductSpecificationModelAsync(product);
 
@@ -888,7 +888,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
 
             var model = new SelectedSpeedFilterModel
             {
-                OrderBy = (int)_sFSettings.DefaultProductSorting,
+                OrderBy = (int)_speedFiltersSettings.DefaultProductSorting,
                 ViewMode = _catalogSettings.DefaultViewMode
             };
 
@@ -1037,7 +1037,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 return model;
 
 
-            if (_sFSettings.UseNativeProductOverviewMethod == true)
+            if (_speedFiltersSettings.UseNativeProductOverviewMethod == true)
             {
                 sb.AppendLine($"Prepare Product Overview Models native - slow method");
 
@@ -1107,21 +1107,16 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
 
 
             string name;
-            string description;
-            string metaKeywords;
-            string metaDescription;
-            string metaTitle;
-            string doSeNameFcat_id = _nopUrlHelper.RouteUrl("CategorySF");
+            string categoryRouteUrl = _nopUrlHelper.RouteUrl("CategorySF");
 
-            var tools2 = specIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            var specIdValues = specIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            var filtersList = new List<int>(); ;
-            //
+            var filtersList = new List<int>();
             var filter = new Dictionary<string, List<string>>();
 
-            for (int i = 0; i < tools2.Length; i++)
+            for (int i = 0; i < specIdValues.Length; i++)
             {
-                if (int.TryParse(tools2[i], out int specificationId))
+                if (int.TryParse(specIdValues[i], out int specificationId))
                 {
                     var option = await _specificationAttributeService.GetSpecificationAttributeOptionByIdAsync(specificationId);
 
@@ -1153,8 +1148,6 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 }
             }
 
-            tools2 = null;
-
             name = "";
 
             foreach (var element in filter.OrderBy(s => s.Key))
@@ -1165,21 +1158,16 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
                 name += string.Join(" & ", element.Value);
             }
 
-            description = name;
-            metaKeywords = name;
-            metaDescription = name;
-            metaTitle = name;
-
             category.Name = name;
-            category.Description = description;
-            category.MetaKeywords = metaKeywords;
-            category.MetaDescription = metaDescription;
-            category.MetaTitle = metaTitle;
+            category.Description = name;
+            category.MetaKeywords = name;
+            category.MetaDescription = name;
+            category.MetaTitle = name;
 
 
-            if (!string.IsNullOrEmpty(doSeNameFcat_id))
+            if (!string.IsNullOrEmpty(categoryRouteUrl))
             {
-                category.SeName = doSeNameFcat_id + "?" + "fcat_id=" + specIds;
+                category.SeName = categoryRouteUrl + "?" + "fcat_id=" + specIds;
             }
             else
             {
@@ -1191,8 +1179,6 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
 
             var store = await _storeContext.GetCurrentStoreAsync();
 
-            var searchByCategoriesIds = filtersList;
-
             var command = new CatalogProductsCommand();
 
             await _catalogModelFactory.PrepareSortingOptionsAsync(model, command);
@@ -1200,11 +1186,11 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Factories
             await _catalogModelFactory.PreparePageSizeOptionsAsync(model, command, _catalogSettings.SearchPageAllowCustomersToSelectPageSize,
                 _catalogSettings.SearchPagePageSizeOptions, _catalogSettings.SearchPageProductsPerPage);
 
-            var supsc = new List<int>();
-            var sIntList = await _specificationAttributeService.GetSpecificationAttributeOptionsByIdsAsync(searchByCategoriesIds.ToArray());
+            var categoryIds = new List<int>();
+            var specificationAttributeOptions = await _specificationAttributeService.GetSpecificationAttributeOptionsByIdsAsync(filtersList.ToArray());
 
-            var products = await _productService.SearchProductsAsync(0, _catalogSettings.SearchPageProductsPerPage, supsc, command.Ms, store.Id, 0, 0, null, true, false, filteredSpecOptions: sIntList, orderBy: (ProductSortingEnum)command.OrderBy);
-            if (!products.Any() && sIntList.Any())
+            var products = await _productService.SearchProductsAsync(0, _catalogSettings.SearchPageProductsPerPage, categoryIds, command.Ms, store.Id, 0, 0, null, true, false, filteredSpecOptions: specificationAttributeOptions, orderBy: (ProductSortingEnum)command.OrderBy);
+            if (!products.Any() && specificationAttributeOptions.Any())
             {
                 model.NoResultMessage = await _localizationService.GetResourceAsync("Catalog.Products.NoResult");
             }
