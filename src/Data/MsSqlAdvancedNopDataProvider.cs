@@ -26,11 +26,11 @@ public class MsSqlAdvancedNopDataProvider : MsSqlNopDataProvider
 
         var commandInfo = new CommandInfo(dataContext, procedureName, parameters);
 
-        var argValue = commandInfo.QueryProcMultiple<T>();
+        var result = commandInfo.QueryProcMultiple<T>();
 
         SetOutputDataParameters(dataContext, parameters);
 
-        return Task.FromResult<T>(argValue);
+        return Task.FromResult(result);
     }
 
     /// <summary>

@@ -452,9 +452,9 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
                 var EnableVendorsFilter = SqlParameterHelper.GetBooleanParameter("EnableVendorsFilter", speedFiltersSettings.EnableVendorsFilter);
                 var EnableSubCategoriesFilter = SqlParameterHelper.GetBooleanParameter("EnableSubCategoriesFilter", speedFiltersSettings.EnableSubCategoriesFilter);
                 var EnableFilterForEachLevelSubCategory = SqlParameterHelper.GetBooleanParameter("EnableFilterForEachLevelSubCategory", speedFiltersSettings.EnableFilterForEachLevelSubCategory);
-                var FiltersConditionSpecifications = SqlParameterHelper.GetBooleanParameter("FiltersConditionSpecifications", speedFiltersSettings.FiltersConditionSpecifications.Equals("and", StringComparison.CurrentCultureIgnoreCase) ? true : false);
-                var FiltersConditionAttributes = SqlParameterHelper.GetBooleanParameter("FiltersConditionAttributes", speedFiltersSettings.FiltersConditionAttributes.Equals("and", StringComparison.CurrentCultureIgnoreCase) ? true : false);
-                var FiltersConditionBetweenBlocks = SqlParameterHelper.GetBooleanParameter("FiltersConditionBetweenBlocks", speedFiltersSettings.FiltersConditionBetweenBlocks.Equals("and", StringComparison.CurrentCultureIgnoreCase) ? true : false);
+                var FiltersConditionSpecifications = SqlParameterHelper.GetBooleanParameter("FiltersConditionSpecifications", speedFiltersSettings.FiltersConditionSpecifications.Equals("and", StringComparison.CurrentCultureIgnoreCase));
+                var FiltersConditionAttributes = SqlParameterHelper.GetBooleanParameter("FiltersConditionAttributes", speedFiltersSettings.FiltersConditionAttributes.Equals("and", StringComparison.CurrentCultureIgnoreCase));
+                var FiltersConditionBetweenBlocks = SqlParameterHelper.GetBooleanParameter("FiltersConditionBetweenBlocks", speedFiltersSettings.FiltersConditionBetweenBlocks.Equals("and", StringComparison.CurrentCultureIgnoreCase));
                 var SearchProductTags = SqlParameterHelper.GetBooleanParameter("SearchProductTags", searchProductTags);
 
                 var result = await msSqlAdvancedDataProvider.QueryProcMultipleAsync<MultipleResultProduct>("SpeedFiltersLoadProducts",
@@ -1020,7 +1020,7 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
                 return true;
             }
 
-            var isAuthorize = await staticCacheManager.GetAsync(cacheKey, async () =>
+            var isAuthorized = await staticCacheManager.GetAsync(cacheKey, async () =>
             {
                 var CategoryId = SqlParameterHelper.GetInt32Parameter("CategoryId", categoryId);
                 var ManufacturerId = SqlParameterHelper.GetInt32Parameter("ManufacturerId", manufacturerId);
@@ -1028,29 +1028,29 @@ namespace MelveVo.Plugin.Misc.SpeedFilters.Services
                 var StoreId = SqlParameterHelper.GetInt32Parameter("StoreId", storeId);
                 var AllowedCustomerRoleIds = SqlParameterHelper.GetStringParameter("AllowedCustomerRoleIds", commaSeparatedAllowedCustomerRoleIds);
 
-                bool localisAuthorize = false;
+                bool authorized = false;
                 try
                 {
-                    localisAuthorize = await msSqlAdvancedDataProvider.ExecuteStoredProcedureAsync<bool>("SpeedFiltersAuthorize", CategoryId, ManufacturerId, VendorId, StoreId, AllowedCustomerRoleIds);
+                    authorized = await msSqlAdvancedDataProvider.ExecuteStoredProcedureAsync<bool>("SpeedFiltersAuthorize", CategoryId, ManufacturerId, VendorId, StoreId, AllowedCustomerRoleIds);
                 }
                 catch (Exception e)
                 {
                     await WriteLog("Error SpeedFiltersAuthorize -> " + e.Message);
-                    localisAuthorize = false;
+                    authorized = false;
                 }
-                return localisAuthorize;
+                return authorized;
             });
 
             if (showDebugInfo)
             {
                 TimeSpan duration = DateTime.Now - startDateTime;
                 var sb = new StringBuilder();
-                sb.AppendLine($"SpeedFiltersAuthorize - time: {duration.ToString()} catId={categoryId}, manId={manufacturerId}, vendId={vendorId}, storeId={storeId}, CustRoles={commaSeparatedAllowedCustomerRoleIds}, Authorized={isAuthorize}");
+                sb.AppendLine($"SpeedFiltersAuthorize - time: {duration.ToString()} catId={categoryId}, manId={manufacturerId}, vendId={vendorId}, storeId={storeId}, CustRoles={commaSeparatedAllowedCustomerRoleIds}, Authorized={isAuthorized}");
 
                 await WriteLog(sb.ToString());
             }
 
-            return isAuthorize;
+            return isAuthorized;
         }
 
         /// <summary>
