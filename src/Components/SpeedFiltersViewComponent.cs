@@ -307,8 +307,8 @@ public class SpeedFiltersViewComponent : NopViewComponent
         }
         if (_speedFiltersSettings.EnablePriceRangeFilter)
         {
-            model.PriceMin = (int)await _currencyService.ConvertFromPrimaryStoreCurrencyAsync((decimal)model.PriceMinBase, await _workContext.GetWorkingCurrencyAsync());
-            model.PriceMax = (int)await _currencyService.ConvertFromPrimaryStoreCurrencyAsync((decimal)model.PriceMaxBase, await _workContext.GetWorkingCurrencyAsync());
+            model.PriceMin = (int)await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(model.PriceMinBase, await _workContext.GetWorkingCurrencyAsync());
+            model.PriceMax = (int)await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(model.PriceMaxBase, await _workContext.GetWorkingCurrencyAsync());
             if (model.PriceMin < model.PriceMax)
             {
                 model.PriceMinStr = await FormatPriceInAnyWayAsync(model.PriceMin);
@@ -321,7 +321,7 @@ public class SpeedFiltersViewComponent : NopViewComponent
         }
         if (_showDebuginfo)
         {
-            await DebugMessageAsync(@"SkipFirstLoadingForFilters=" + _skipFirstLoadingForFilters + @"");
+            await DebugMessageAsync(@"SkipFirstLoadingForFilters=" + _skipFirstLoadingForFilters);
         }
         return await base.ViewAsync(await ResolveViewPathHelper.GetThemesPathAsync(@"SpeedFilters"), model);
     }
