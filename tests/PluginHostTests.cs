@@ -33,7 +33,7 @@ public class PluginHostTests(HostFixture host)
     [Fact]
     public void InstallCreatesProceduresSettingsWidgetAndResources()
     {
-        Assert.Equal(4, Procedures());
+        Assert.Equal(5, Procedures());
         Assert.True(PluginSettings() > 40);
         Assert.Contains("MelveVo.SpeedFilters", ActiveWidgets());
         Assert.Equal(1, PluginResources());
@@ -50,7 +50,7 @@ public class PluginHostTests(HostFixture host)
         Assert.DoesNotContain("/Admin/SpeedFilters/Configure", await browser.GetStringAsync("/Admin"));
 
         await browser.PostAsync("/Admin/Plugin/Install", null);
-        Assert.Equal(4, Procedures());
+        Assert.Equal(5, Procedures());
         Assert.Contains("MelveVo.SpeedFilters", ActiveWidgets());
         Assert.True(await WidgetShownAsync("/desktops"));
     }
@@ -68,7 +68,7 @@ public class PluginHostTests(HostFixture host)
 
         Assert.Equal("302", host.Db().Execute<string>("SELECT Value FROM Setting WHERE Name = 'speedfilterssettings.version'"));
         Assert.Equal("3.07", host.Db().Execute<string>("SELECT Value FROM Setting WHERE Name = 'pluginmanager.installed.melvevo.speedfilters'"));
-        Assert.Equal(4, Procedures());
+        Assert.Equal(5, Procedures());
     }
 
     [Fact]

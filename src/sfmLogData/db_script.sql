@@ -4,6 +4,67 @@
 -- A product attribute filter option is a value name of that attribute; its id is the smallest
 -- ProductAttributeValue id with that name among the attribute values.
 
+DROP PROCEDURE IF EXISTS SpeedFiltersPrepareContext
+GO
+
+-- Fills the caller's temporary tables sf_tree, sf_cat, sf_spec and sf_kw for both loading procedures;
+-- SpecAttributes is the number of specification attributes among the given options.
+CREATE PROCEDURE SpeedFiltersPrepareContext(
+    IN CategoryId INT,
+    IN ShowProductsFromSubcategories BOOL,
+    IN SpecificationAttributeOptionIds LONGTEXT,
+    IN Keywords LONGTEXT,
+    IN SearchDescriptions BOOL,
+    IN UseFullTextSearch BOOL,
+    IN FullTextMode INT,
+    IN SearchProductTags BOOL,
+    OUT SpecAttributes INT)
+BEGIN
+    DECLARE vAgainst LONGTEXT;
+
+    -- sub-categories of the category (all levels), each with the categories of its own subtree
+    IF CategoryId > 0 THEN
+        INSERT INTO sf_tree (TopId, CategoryId)
+        WITH RECURSIVE sub AS (
+            SELECT c.Id FROM Category c WHERE c.ParentCategoryId = CategoryId AND c.Published = 1 AND c.Deleted = 0
+            UNION
+            SELECT c.Id FROM Category c JOIN sub s ON c.ParentCategoryId = s.Id WHERE c.Published = 1 AND c.Deleted = 0),
+        closure AS (
+            SELECT s.Id AS TopId, s.Id AS CatId FROM sub s
+            UNION
+            SELECT cl.TopId, c.Id FROM Category c JOIN closure cl ON c.ParentCategoryId = cl.CatId WHERE c.Published = 1 AND c.Deleted = 0)
+        SELECT cl.TopId, cl.CatId FROM closure cl;
+        INSERT INTO sf_cat (Id) SELECT CategoryId UNION SELECT t.TopId FROM sf_tree t WHERE ShowProductsFromSubcategories;
+    END IF;
+
+    -- specification options of the page (any option of an attribute, every attribute)
+    INSERT INTO sf_spec (OptionId, AttributeId)
+    SELECT o.Id, o.SpecificationAttributeId FROM SpecificationAttributeOption o WHERE FIND_IN_SET(o.Id, SpecificationAttributeOptionIds);
+    SELECT COUNT(DISTINCT s.AttributeId) INTO SpecAttributes FROM sf_spec s;
+
+    -- keywords
+    IF Keywords <> '' AND UseFullTextSearch THEN
+        SET vAgainst = TRIM(REGEXP_REPLACE(Keywords, '[-+<>()~*"@[:space:]]+', ' '));
+        -- all words: each word of 3 or more letters is required (shorter words are not in the InnoDB full-text index)
+        SET vAgainst = CASE FullTextMode WHEN 0 THEN CONCAT('"', vAgainst, '"')
+            WHEN 10 THEN REGEXP_REPLACE(vAgainst, '([^ ]{3,})', '+\\1') ELSE vAgainst END;
+        INSERT INTO sf_kw (ProductId)
+        SELECT p.Id FROM Product p
+        WHERE MATCH (p.Name, p.ShortDescription, p.FullDescription) AGAINST (vAgainst IN BOOLEAN MODE)
+            OR LOCATE(Keywords, p.Sku) > 0
+            OR (SearchProductTags AND EXISTS (SELECT 1 FROM ProductProductTagMapping ptm JOIN ProductTag pt ON pt.Id = ptm.ProductTagId
+                WHERE ptm.ProductId = p.Id AND LOCATE(Keywords, pt.Name) > 0));
+    ELSEIF Keywords <> '' THEN
+        INSERT INTO sf_kw (ProductId)
+        SELECT p.Id FROM Product p
+        WHERE LOCATE(Keywords, p.Name) > 0 OR LOCATE(Keywords, p.Sku) > 0
+            OR (SearchDescriptions AND (LOCATE(Keywords, p.ShortDescription) > 0 OR LOCATE(Keywords, p.FullDescription) > 0))
+            OR (SearchProductTags AND EXISTS (SELECT 1 FROM ProductProductTagMapping ptm JOIN ProductTag pt ON pt.Id = ptm.ProductTagId
+                WHERE ptm.ProductId = p.Id AND LOCATE(Keywords, pt.Name) > 0));
+    END IF;
+END
+GO
+
 DROP PROCEDURE IF EXISTS SpeedFiltersLoadProducts
 GO
 
@@ -44,7 +105,6 @@ CREATE PROCEDURE SpeedFiltersLoadProducts(
     IN FiltersConditionBetweenBlocks BOOL,
     IN SearchProductTags BOOL)
 BEGIN
-    DECLARE vAgainst LONGTEXT;
     DECLARE vSpecAttributes INT DEFAULT 0;
     DECLARE vBlocks INT DEFAULT 0;
     DECLARE vTotal INT DEFAULT 0;
@@ -86,20 +146,9 @@ BEGIN
     CREATE TEMPORARY TABLE sf_hit (ProductId INT NOT NULL, Kind CHAR(1) NOT NULL, BlockId INT NOT NULL, Hits INT NOT NULL, KEY (ProductId));
     CREATE TEMPORARY TABLE sf_page (Pos INT AUTO_INCREMENT PRIMARY KEY, ProductId INT NOT NULL);
 
-    -- sub-categories of the category (all levels), each with the categories of its own subtree
-    IF CategoryId > 0 THEN
-        INSERT INTO sf_tree (TopId, CategoryId)
-        WITH RECURSIVE sub AS (
-            SELECT c.Id FROM Category c WHERE c.ParentCategoryId = CategoryId AND c.Published = 1 AND c.Deleted = 0
-            UNION
-            SELECT c.Id FROM Category c JOIN sub s ON c.ParentCategoryId = s.Id WHERE c.Published = 1 AND c.Deleted = 0),
-        closure AS (
-            SELECT s.Id AS TopId, s.Id AS CatId FROM sub s
-            UNION
-            SELECT cl.TopId, c.Id FROM Category c JOIN closure cl ON c.ParentCategoryId = cl.CatId WHERE c.Published = 1 AND c.Deleted = 0)
-        SELECT cl.TopId, cl.CatId FROM closure cl;
-        INSERT INTO sf_cat (Id) SELECT CategoryId UNION SELECT t.TopId FROM sf_tree t WHERE ShowProductsFromSubcategories;
-    END IF;
+    -- the page's categories, specification options and keyword matches
+    CALL SpeedFiltersPrepareContext(CategoryId, ShowProductsFromSubcategories, SpecificationAttributeOptionIds,
+        Keywords, SearchDescriptions, UseFullTextSearch, FullTextMode, SearchProductTags, vSpecAttributes);
 
     -- selected sub-categories with their descendants
     IF SubCategoriesIds <> '' THEN
@@ -109,32 +158,6 @@ BEGIN
             UNION
             SELECT c.Id FROM Category c JOIN sub s ON c.ParentCategoryId = s.Id WHERE c.Published = 1 AND c.Deleted = 0)
         SELECT s.Id FROM sub s;
-    END IF;
-
-    -- specification options of the page (any option of an attribute, every attribute)
-    INSERT INTO sf_spec (OptionId, AttributeId)
-    SELECT o.Id, o.SpecificationAttributeId FROM SpecificationAttributeOption o WHERE FIND_IN_SET(o.Id, SpecificationAttributeOptionIds);
-    SELECT COUNT(DISTINCT s.AttributeId) INTO vSpecAttributes FROM sf_spec s;
-
-    -- keywords
-    IF Keywords <> '' AND UseFullTextSearch THEN
-        SET vAgainst = TRIM(REGEXP_REPLACE(Keywords, '[-+<>()~*"@[:space:]]+', ' '));
-        -- all words: each word of 3 or more letters is required (shorter words are not in the InnoDB full-text index)
-        SET vAgainst = CASE FullTextMode WHEN 0 THEN CONCAT('"', vAgainst, '"')
-            WHEN 10 THEN REGEXP_REPLACE(vAgainst, '([^ ]{3,})', '+\\1') ELSE vAgainst END;
-        INSERT INTO sf_kw (ProductId)
-        SELECT p.Id FROM Product p
-        WHERE MATCH (p.Name, p.ShortDescription, p.FullDescription) AGAINST (vAgainst IN BOOLEAN MODE)
-            OR LOCATE(Keywords, p.Sku) > 0
-            OR (SearchProductTags AND EXISTS (SELECT 1 FROM ProductProductTagMapping ptm JOIN ProductTag pt ON pt.Id = ptm.ProductTagId
-                WHERE ptm.ProductId = p.Id AND LOCATE(Keywords, pt.Name) > 0));
-    ELSEIF Keywords <> '' THEN
-        INSERT INTO sf_kw (ProductId)
-        SELECT p.Id FROM Product p
-        WHERE LOCATE(Keywords, p.Name) > 0 OR LOCATE(Keywords, p.Sku) > 0
-            OR (SearchDescriptions AND (LOCATE(Keywords, p.ShortDescription) > 0 OR LOCATE(Keywords, p.FullDescription) > 0))
-            OR (SearchProductTags AND EXISTS (SELECT 1 FROM ProductProductTagMapping ptm JOIN ProductTag pt ON pt.Id = ptm.ProductTagId
-                WHERE ptm.ProductId = p.Id AND LOCATE(Keywords, pt.Name) > 0));
     END IF;
 
     -- products of the page context that pass the price, manufacturer, vendor and sub-category filters
@@ -296,7 +319,6 @@ CREATE PROCEDURE SpeedFiltersLoadFilters(
     IN PriceMax DECIMAL(18,4),
     IN SearchProductTags BOOL)
 BEGIN
-    DECLARE vAgainst LONGTEXT;
     DECLARE vSpecAttributes INT DEFAULT 0;
 
     SET CategoryId = IFNULL(CategoryId, 0), ManufacturerId = IFNULL(ManufacturerId, 0), VendorId = IFNULL(VendorId, 0),
@@ -320,46 +342,9 @@ BEGIN
     CREATE TEMPORARY TABLE sf_kw (ProductId INT PRIMARY KEY);
     CREATE TEMPORARY TABLE sf_base (ProductId INT PRIMARY KEY);
 
-    -- sub-categories of the category (all levels), each with the categories of its own subtree
-    IF CategoryId > 0 THEN
-        INSERT INTO sf_tree (TopId, CategoryId)
-        WITH RECURSIVE sub AS (
-            SELECT c.Id FROM Category c WHERE c.ParentCategoryId = CategoryId AND c.Published = 1 AND c.Deleted = 0
-            UNION
-            SELECT c.Id FROM Category c JOIN sub s ON c.ParentCategoryId = s.Id WHERE c.Published = 1 AND c.Deleted = 0),
-        closure AS (
-            SELECT s.Id AS TopId, s.Id AS CatId FROM sub s
-            UNION
-            SELECT cl.TopId, c.Id FROM Category c JOIN closure cl ON c.ParentCategoryId = cl.CatId WHERE c.Published = 1 AND c.Deleted = 0)
-        SELECT cl.TopId, cl.CatId FROM closure cl;
-        INSERT INTO sf_cat (Id) SELECT CategoryId UNION SELECT t.TopId FROM sf_tree t WHERE ShowProductsFromSubcategories;
-    END IF;
-
-    -- specification options of the page (any option of an attribute, every attribute)
-    INSERT INTO sf_spec (OptionId, AttributeId)
-    SELECT o.Id, o.SpecificationAttributeId FROM SpecificationAttributeOption o WHERE FIND_IN_SET(o.Id, SpecificationAttributeOptionIds);
-    SELECT COUNT(DISTINCT s.AttributeId) INTO vSpecAttributes FROM sf_spec s;
-
-    -- keywords
-    IF Keywords <> '' AND UseFullTextSearch THEN
-        SET vAgainst = TRIM(REGEXP_REPLACE(Keywords, '[-+<>()~*"@[:space:]]+', ' '));
-        -- all words: each word of 3 or more letters is required (shorter words are not in the InnoDB full-text index)
-        SET vAgainst = CASE FullTextMode WHEN 0 THEN CONCAT('"', vAgainst, '"')
-            WHEN 10 THEN REGEXP_REPLACE(vAgainst, '([^ ]{3,})', '+\\1') ELSE vAgainst END;
-        INSERT INTO sf_kw (ProductId)
-        SELECT p.Id FROM Product p
-        WHERE MATCH (p.Name, p.ShortDescription, p.FullDescription) AGAINST (vAgainst IN BOOLEAN MODE)
-            OR LOCATE(Keywords, p.Sku) > 0
-            OR (SearchProductTags AND EXISTS (SELECT 1 FROM ProductProductTagMapping ptm JOIN ProductTag pt ON pt.Id = ptm.ProductTagId
-                WHERE ptm.ProductId = p.Id AND LOCATE(Keywords, pt.Name) > 0));
-    ELSEIF Keywords <> '' THEN
-        INSERT INTO sf_kw (ProductId)
-        SELECT p.Id FROM Product p
-        WHERE LOCATE(Keywords, p.Name) > 0 OR LOCATE(Keywords, p.Sku) > 0
-            OR (SearchDescriptions AND (LOCATE(Keywords, p.ShortDescription) > 0 OR LOCATE(Keywords, p.FullDescription) > 0))
-            OR (SearchProductTags AND EXISTS (SELECT 1 FROM ProductProductTagMapping ptm JOIN ProductTag pt ON pt.Id = ptm.ProductTagId
-                WHERE ptm.ProductId = p.Id AND LOCATE(Keywords, pt.Name) > 0));
-    END IF;
+    -- the page's categories, specification options and keyword matches
+    CALL SpeedFiltersPrepareContext(CategoryId, ShowProductsFromSubcategories, SpecificationAttributeOptionIds,
+        Keywords, SearchDescriptions, UseFullTextSearch, FullTextMode, SearchProductTags, vSpecAttributes);
 
     -- base products of the page
     INSERT INTO sf_base (ProductId)

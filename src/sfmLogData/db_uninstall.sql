@@ -11,3 +11,6 @@ GO
 
 DROP PROCEDURE IF EXISTS SpeedFiltersGetMissingFullTextIndexes
 GO
+
+DROP PROCEDURE IF EXISTS SpeedFiltersPrepareContext
+GO
